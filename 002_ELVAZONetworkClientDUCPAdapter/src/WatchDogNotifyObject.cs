@@ -1,0 +1,11 @@
+namespace ELVAZO.NetworkClient.DUCPAdapter
+{
+    using System;
+
+    /// <summary>
+    /// The watch dog notify object.
+    /// </summary>
+    public class WatchDogNotifyObject : Exception
+    {
+    }
+}

@@ -1,0 +1,44 @@
+/*
+ * Returns the Notes install path from HKLM SOFTWARE\Lotus\Notes, or an empty string when it cannot
+ * be read.
+ */
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace ELVAZO.NetworkClient.NotesMail
+{
+    /// <summary>
+    /// liest den Installationspfad von Lotus Notes aus der Registry
+    /// </summary>
+
+    static class RegistryReader
+    {
+        public static string ReadRegistry()
+        {
+            Microsoft.Win32.RegistryKey oKey = null;
+            string Dummy = "";
+
+
+            Application.DoEvents();
+            try
+            {
+                Microsoft.Win32.RegistryKey lm = Microsoft.Win32.Registry.LocalMachine;
+                oKey = lm.OpenSubKey("SOFTWARE\\Lotus\\Notes");
+                // When the key is missing, the method returns an empty string without any message.
+                if (oKey != null)
+                {
+                    // When the path value is missing, GetValue returns null and ToString throws,
+                    // which shows the not-installed message.
+                    Dummy = oKey.GetValue("path").ToString();
+                }
+            }
+            catch
+            {
+                MessageBox.Show(null, "Lotus Notes ist nicht installiert", "Lotus Notes", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                return "";
+            }
+
+            return Dummy;
+        }
+    }
+}

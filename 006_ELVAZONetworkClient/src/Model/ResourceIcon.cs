@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+
+namespace ELVAZO.NetworkClient.Model
+{
+    /// <summary>
+    /// Stellt ein Icon zur Verfügung.
+    /// </summary>
+    public class ResourceIcon : Resource
+    {
+        /// <summary>
+        /// Rufe Bilddaten für das Icon ab.
+        /// </summary>
+        public IconSet Data
+        {
+            get
+            {
+                if (data == null)
+                {
+                    LoadIcon();
+                }
+                return data;
+            }
+        }
+        /// <summary>
+        /// Erstellt ein neues Icon Resource Objekt.
+        /// </summary>
+        /// <param name="name">Der Name des Objekts.</param>
+        /// <returns>Die Resource</returns>
+        public static ResourceIcon GetResoure(string name)
+        {
+            return GetResoure(name, null);
+        }
+        /// <summary>
+        /// Erstellt ein neues Icon Resource Objekt in einem bestimmten Ordner.
+        /// </summary>
+        /// <param name="name">Der Name des Objekts.</param>
+        /// <param name="tempPath">Die auszulagernden Cachedaten.</param>
+        /// <returns>Die Resource</returns>
+        public static ResourceIcon GetResoure(string name, string tempPath)
+        {
+            ResourceIcon icon = allResources.FirstOrDefault(x => x.Name == name) as ResourceIcon;
+            if (icon == null)
+            {
+                icon = new ResourceIcon();
+                icon.Name = name;
+                icon.TempPath = tempPath;
+                allResources.Add(icon);
+            }
+            return icon;
+        }
+        protected override void OnReload()
+        {
+            if (data != null)
+            {
+                data.Dispose();
+            }
+            data = null;
+            base.OnReload();
+        }
+        private static readonly ITelnoNoLog logger = TelnoNoLogger.GetLogger(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType);
+        private IconSet data = null;
+        private void LoadIcon()
+        {
+            if (Exists)
+            {
+                try
+                {
+                    data = new IconSet(GetFilename());
+                }
+                catch (Exception ex)
+                {
+                    logger.DebugFormatException(ex, "Icon im Cache '{0}' ist fehlerhaft.", Name);
+                    Exists = false;
+                    Status = Enums.AsyncResourceStatus.Error;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenNotebook : ScreenElement
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    public class ScreenPages : ScreenElement
+    {
+        public ScreenPages()
+        {
+            Containable = true;
+        }
+    }
+}
