@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
+{
+    public enum StatusbarContainerInfoType
+    {
+        None,
+        FirstRow,
+        LastRow
+    }
+}

@@ -1,0 +1,18 @@
+#!/usr/bin/env bash
+# Builds every part and runs all tests under mono (windows under Xvfb); ends with "N passed, N failed".
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build ElvazoNetworkClient.slnx -nologo -v q -clp:ErrorsOnly
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
+results=$(mktemp -d)
+status=0
+xvfb-run -a mono "$runner" tests/ElvazoNetworkClient.Tests/bin/ElvazoNetworkClient.Tests.dll \
+    -parallel none -noshadow -xml "$results/results.xml" || status=$?
+python3 - "$results/results.xml" <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().find("assembly")
+total, failed, skipped = int(a.get("total")), int(a.get("failed")) + int(a.get("errors", 0)), int(a.get("skipped"))
+print(f"{total - failed - skipped} passed, {failed} failed, {skipped} skipped")
+PY
+exit $status
