@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using ELVAZO.NetworkClient.Model;
 using ELVAZO.NetworkClient.Exceptions;
 using ELVAZO.NetworkClient.DUCPAdapter.ServerActions;
-using Diaslog;
 using ELVAZO.NetworkClient.Model.Enums;
 
 namespace ELVAZO.NetworkClient.DUCPAdapter

@@ -55,6 +55,10 @@ namespace ELVAZO.NetworkClient.GalsaVan
                                     tokens.Add (tokenBuffer.ToString ());
                                     tokenBuffer = new StringBuilder ();
                                 }
+                                else
+                                {
+                                    tokenBuffer.Append (line[charIndex]);
+                                }
                             }
                             else
                             {

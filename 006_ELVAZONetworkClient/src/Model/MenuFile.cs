@@ -1,5 +1,4 @@
 using System;
-using ELVAZO.NetworkClient.Model.Contracts;
 
 namespace ELVAZO.NetworkClient.Model
 {

@@ -9,6 +9,14 @@ namespace ELVAZO.NetworkClient.Model
     public class ResourceIcon : Resource
     {
         /// <summary>
+        /// Icon-Nummern der klientseitigen Funktionen (gleiche Nummerierung wie FKT/POP, ausserhalb der Servernummern).
+        /// </summary>
+        public const short CoreHypertext = 9001;
+        public const short CoreBitmap = 9002;
+        public const short CoreFileopen = 9003;
+        public const short CoreFilesave = 9004;
+        public const short UserInteractionDate = 9005;
+        /// <summary>
         /// Rufe Bilddaten für das Icon ab.
         /// </summary>
         public IconSet Data

@@ -1,4 +1,3 @@
-using ELVAZO.NetworkClient.Descriptions;
 using ELVAZO.NetworkClient.Model.Enums;
 
 namespace ELVAZO.NetworkClient.Model

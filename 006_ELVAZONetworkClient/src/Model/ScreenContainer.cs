@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ELVAZO.NetworkClient.Descriptions;
 using ELVAZO.NetworkClient.Model.Actions;
 
 namespace ELVAZO.NetworkClient.Model

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using ELVAZO.NetworkClient.Descriptions;
 using System.Drawing;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using ELVAZO.NetworkClient.Descriptions;
 
 namespace ELVAZO.NetworkClient.Model
 {

@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.Model.Actions
+{
+    /// <summary>
+    /// Eingabetaste (FKT 0000).
+    /// </summary>
+    public class EnterAction : ScreenAction
+    {
+    }
+}
