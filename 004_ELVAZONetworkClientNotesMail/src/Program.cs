@@ -56,8 +56,8 @@ namespace ELVAZO.NetworkClient.NotesMail
                 Notespfad = RegistryReader.ReadRegistry();
 
                 #region PFadangaben
-                string sTemp = System.Environment.GetEnvironmentVariable("TEMP");
-                TempDokumentZiel = sTemp + "\\" + Dokument.Substring(Dokument.LastIndexOf("/") + 1);
+                string sTemp = Path.GetTempPath();
+                TempDokumentZiel = sTemp + Dokument.Substring(Dokument.LastIndexOf("/") + 1);
                 WebClient wcDownload = new WebClient();
 
                 // One dialog instance serves every retry, so its fields keep what was typed on the
