@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using log4net.Config;
 
 namespace ELVAZO.NetworkClient.GalsaVan
 {
@@ -28,7 +27,6 @@ namespace ELVAZO.NetworkClient.GalsaVan
         /// </summary>
         public static int Main (string[] args)
         {
-            XmlConfigurator.Configure ();
             if (args.Length != 3)
             {
                 return Fail (1, "Aufruf: ZaltaRix.exe ELVAZO.NetworkClient.GalsaVan.dll <Layout-Datei> <Import-Datei> <Ziel-Datei>", null);
