@@ -67,15 +67,15 @@ namespace ELVAZO.NetworkClient
 
             logger.Key("START SESSION");
             // Belegung Pattern für Controller und Adapter
-            var adapter = new DUCPAdapter();
-            var view = new WindowsFormsView();
+            var adapter = new DUCPAdapter.DUCPAdapter();
+            var view = new WindowsFormsView.WindowsFormsView();
             var networkController = new NetworkClientController { Adapter = adapter, View = view };
             try
             {
                 var commandLineParameters = "";
                 if (args.Length == 1 && args[0].StartsWith("elvazo:"))
                 {
-                    commandLineParameters = args[0].Substring(5).Replace("%20", " ");
+                    commandLineParameters = args[0].Substring(7).Replace("%20", " ");
                 }
                 else
                 {

@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using ELVAZO.NetworkClient.Controller;
+using ELVAZO.NetworkClient.Model;
+using ELVAZO.NetworkClient.Model.Actions;
+using ELVAZO.NetworkClient.Resources;
+using ELVAZO.NetworkClient.Tests.Client;
+using ELVAZO.NetworkClient.Tests.Requests;
+using Xunit;
+
+namespace ELVAZO.NetworkClient.Tests.Starts
+{
+    /// <summary>
+    /// Die Starts /manager, /update, elvazo:, .elvazoPgm und IncomingCall.exe. Die Programme laufen wie beim Benutzer aus dem
+    /// Installationsordner (Leerzeichen im Pfad) unter dem DISPLAY der Tests; Logs, Konfiguration und TEMP in einem eigenen Ordner.
+    /// </summary>
+    public class StartTests : IClassFixture<StandInServer>, IDisposable
+    {
+        private const string CallIn = "PGAAGCTELQ-300-1234567                     -";
+        private static readonly string Bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../bin/ELVAZO Network Client"));
+        private readonly string temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "starts-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly List<Process> processes = new List<Process>();
+        private readonly StandInServer server;
+
+        public StartTests(StandInServer server)
+        {
+            this.server = server;
+        }
+
+        public void Dispose()
+        {
+            foreach (Process p in processes.Where(x => !x.HasExited))
+                p.Kill();
+            processes.ForEach(x => x.WaitForExit(5000));
+            Directory.Delete(temp, true);
+        }
+
+        private Process Start(string exe, string args, params string[] env)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, exe) + "\" " + args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            env = new[] { "XDG_DATA_HOME", temp, "XDG_CONFIG_HOME", temp, "TMPDIR", temp }.Concat(env).ToArray();
+            for (int i = 0; i < env.Length; i += 2)
+                info.EnvironmentVariables[env[i]] = env[i + 1];
+            processes.Add(Process.Start(info));
+            return processes.Last();
+        }
+
+        private string Log(Process p)
+        {
+            string dir = Path.Combine(temp, "ELVAZO", "Logs");
+            return !Directory.Exists(dir) ? "" : string.Concat(Directory.GetFiles(dir, "*_" + p.Id + "_*").Select(x =>
+            {
+                using (var reader = new StreamReader(new FileStream(x, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd();
+            }));
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (var watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 30000; Thread.Sleep(200))
+                if (condition())
+                    return true;
+            return false;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void Manager_ListsTheSessionOfAPgmFileStart()
+        {
+            string address = ResourceProvider.ManagerAddress, loginFile = NetworkClientController.LoginInformationFile;
+            ResourceProvider.ManagerAddress = "net.tcp://127.0.0.1:" + FreePort() + "/ELVAZO/Manager";
+            NetworkClientController.LoginInformationFile = Path.Combine(temp, "LoginInformation.xml");
+            ResourceProvider.SetupManager();
+            try
+            {
+                string listed = null, shown = null;
+                var view = new TestView { Port = server.Port };
+                view.Steps.Enqueue(screen =>
+                {
+                    listed = string.Join(",", ResourceMultiSizeImage.Converter.GetAllInstances().Select(x => x + " " + x.ProcessId));
+                    shown = screen.FlatFieldList[0].Data;
+                    return new ExitAction();
+                });
+                string file = Path.Combine(temp, "call-in.elvazoPgm");
+                File.WriteAllText(file, CallIn);
+
+                string ubidx = new NetworkClientController { Adapter = new DUCPAdapter.DUCPAdapter(), View = view }.StartProgram(file);
+
+                Assert.Equal("DEMO@127.0.0.1:" + server.Port + " DEMO " + Process.GetCurrentProcess().Id, listed);
+                Assert.Equal("1234567", shown.Trim());
+                Assert.Equal("1234567", ubidx);
+                // die Verbindung zum Manager ist der Bildkonverter des Clients
+                Assert.Empty(ResourceMultiSizeImage.Converter.GetAllInstances());
+                string png = Path.Combine(temp, "bild.png");
+                using (var bitmap = new Bitmap(40, 20))
+                    bitmap.Save(png);
+                ResourceMultiSizeImage.Converter.ConvertIcon(png, png + "_10x10.png", null, 10, 10, 40, 20);
+                using (var scaled = Image.FromFile(png + "_10x10.png"))
+                    Assert.Equal(new Size(10, 5), scaled.Size);
+            }
+            finally
+            {
+                ResourceMultiSizeImage.Converter = null;
+                ResourceProvider.DestroyManager();
+                ResourceProvider.ManagerAddress = address;
+                NetworkClientController.LoginInformationFile = loginFile;
+            }
+        }
+
+        [Fact]
+        public void UrlAndPgmFile_StartLikeTheProgramLine()
+        {
+            string file = Path.Combine(temp, "call-in.elvazoPgm");
+            File.WriteAllText(file, CallIn);
+            List<Process> starts = new[] { "PGAAGCTELQ-300-1234567-", "elvazo:PGAAGCTELQ-300-1234567-", file }.Select(x => Start("ElvazoNetworkClient.exe", x)).ToList();
+            // vor der Anmeldung steht im Log, was gestartet wird
+            const string program = "Programm PGAAGCTELQ wird gestartet (Funktion 3, Listfunktion 0, Index '1234567";
+            Assert.True(WaitFor(() => starts.All(x => Log(x).Contains(program))), string.Join("\n", starts.Select(Log)));
+        }
+
+        [Fact]
+        public void Update_FailedDownload_ShowsProgressAndMessage()
+        {
+            // temp gibt es unter Windows immer; der Download läuft über einen Proxy auf 127.0.0.1, der nicht antwortet
+            Directory.CreateDirectory(Path.Combine(temp, "ELVAZO"));
+            List<IntPtr> progress = X11.Windows("ELVAZO Network Client"), message = X11.Windows("Update");
+            Process update = Start("ElvazoNetworkClient.exe", "/update 1.2.3", "temp", temp, "http_proxy", "http://127.0.0.1:" + FreePort());
+
+            Assert.True(WaitFor(() => X11.Windows("Update").Except(message).Any()), Log(update));
+            Assert.Contains("Fehler beim laden des Updates.\nSystem.Net.WebException", Log(update));
+            Assert.NotEmpty(X11.Windows("ELVAZO Network Client").Except(progress));
+            Assert.False(update.HasExited);
+        }
+
+        [Fact]
+        public void IncomingCall_ValidNumber_WritesTheProgramLine()
+        {
+            // das anschließende Öffnen der Datei scheitert unter mono 6.8 (Process.Start ruft xdg-open nie auf)
+            Assert.True(Start("IncomingCall.exe", "044 123 45 67").WaitForExit(30000));
+            Assert.Equal(CallIn, File.ReadAllText(Path.Combine(temp, "call-in.elvazoPgm")));
+        }
+
+        [Fact]
+        public void IncomingCall_FiveDigits_ShowsTheWarning()
+        {
+            List<IntPtr> windows = X11.Windows("ELVAZO Network Client");
+            Process call = Start("IncomingCall.exe", "123 45");
+
+            Assert.True(WaitFor(() => X11.Windows("ELVAZO Network Client").Except(windows).Any()));
+            Assert.False(call.HasExited);
+            Assert.False(File.Exists(Path.Combine(temp, "call-in.elvazoPgm")));
+        }
+
+        /// <summary>
+        /// Die Fenster eines Titels auf dem X-Display der Tests (ohne Fenstermanager sind es Kinder des Wurzelfensters).
+        /// </summary>
+        private static class X11
+        {
+            [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+            [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
+            [DllImport("libX11.so.6")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+            [DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+            [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+
+            public static List<IntPtr> Windows(string title)
+            {
+                IntPtr display = IntPtr.Zero;
+                for (int i = 0; i < 50 && (display = XOpenDisplay(IntPtr.Zero)) == IntPtr.Zero; i++)
+                    Thread.Sleep(100);
+                Assert.NotEqual(IntPtr.Zero, display);
+                XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr children, out int count);
+                List<IntPtr> found = Enumerable.Range(0, count).Select(i => Marshal.ReadIntPtr(children, i * IntPtr.Size))
+                    .Where(x => XFetchName(display, x, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name) == title).ToList();
+                XCloseDisplay(display);
+                return found;
+            }
+        }
+    }
+}
