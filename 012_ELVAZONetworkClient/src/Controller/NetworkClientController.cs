@@ -140,6 +140,8 @@ namespace ELVAZO.NetworkClient.Controller
             Adapter.ShowStatusEvent += (s, e) => View.ShowStatus(e.SessionData);
             Adapter.LoggedOn += Adapter_LoggedOn;
             Adapter.InvalidCharSetEvent += (s, e) => CharMask = e.InvalidChars;
+            // Die View gibt sie ihren mehrzeiligen Feldern (ucFieldEditor.InvalidCharMask)
+            Adapter.InvalidCharSetEvent += (s, e) => (e.SessionData.ConfigClient.PresentationConfig = e.SessionData.ConfigClient.PresentationConfig ?? new ConfigPresentation()).InvalidCharMask = e.InvalidChars;
 
             // Die weiteren Anfragen des Servers (Dateiausgabe, Binärdateien, Befehle, Einstellungen, Archiv)
             Adapter.ExecuteCommand += Adapter_ExecuteCommand;

@@ -113,11 +113,13 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
                             TextAlign = matrix.DataType == DataType.Numeric ? HorizontalAlignment.Right : HorizontalAlignment.Left,
                             Bounds = new Rectangle(Margin + ColumnWidth + (x - 1) * (width + 4), y, width, RowHeight - 6),
                         };
+                        if (!input.ReadOnly && (firstInput == null || cell.IsError)) firstInput = input;
                         if (cell.IsError)
                         {
                             // Fehlermarkierung des Servers (ERR), bis die Zelle geändert wird
                             input.BackColor = Color.MistyRose;
                             toolTip.SetToolTip(input, cell.ErrorText);
+                            statusLabel.Text = cell.ErrorText;
                         }
 
                         input.TextChanged += (s, e) =>
@@ -150,24 +152,24 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             if (!active) return box;
 
             var link = screenImage.Elements.OfType<ScreenFunctionImageWeblink>().FirstOrDefault(x => !string.IsNullOrEmpty(x.Link));
-            var menu = new ContextMenuStrip();
-            menu.Items.Add("Hilfe zum Bild", null, (s, e) => Complete(new ImageHelpAction
+            var menu = new ContextMenu();
+            menu.MenuItems.Add("Hilfe zum Bild", (s, e) => Complete(new ImageHelpAction
             {
                 ScreenImage = screenImage, DisplaySize = box.Size,
                 Skalierung = original == null || original.Width == 0 || original.Height == 0 ? 1 : Math.Min((float)box.Width / original.Width, (float)box.Height / original.Height),
             }));
             if (link != null)
             {
-                menu.Items.Add(link.Text, null, (s, e) => OpenLink(link.Link));
+                menu.MenuItems.Add(link.Text, (s, e) => OpenLink(link.Link));
                 box.Click += (s, e) => OpenLink(link.Link);
             }
 
-            menu.Items.Add("Bild vom Server laden", null, (s, e) =>
+            menu.MenuItems.Add("Bild vom Server laden", (s, e) =>
             {
                 Directory.CreateDirectory(NetworkClientController.DownloadFolder);
                 Complete(new LoadBinaryFileAction { FileName = screenImage.Name, TargetStream = File.Create(NetworkClientController.DownloadPath(screenImage.Name)) });
             });
-            box.ContextMenuStrip = menu;
+            box.ContextMenu = menu;
             return box;
         }
 
@@ -191,7 +193,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         private Control AddCanvas(ScreenCanvas canvas, bool active)
         {
             var panel = new Panel { BorderStyle = BorderStyle.FixedSingle, BackColor = SystemColors.Window, Size = new Size(CanvasMarkWidth + canvas.Columns * CharWidth + 2, canvas.Rows * CanvasRowHeight + 2), Tag = canvas };
-            if (active) panel.ContextMenuStrip = CanvasMenu(canvas, null, 0);
+            if (active) panel.ContextMenu = CanvasMenu(canvas, null, 0);
             for (int i = 0; i < canvas.Fields.Count; i++)
             {
                 var field = canvas.Fields[i];
@@ -204,7 +206,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
                 panel.Controls.Add(label);
                 if (!active) continue;
                 int index = i + 1;
-                label.ContextMenuStrip = CanvasMenu(canvas, field, index);
+                label.ContextMenu = CanvasMenu(canvas, field, index);
                 if (field.HasSettingsPage) label.DoubleClick += (s, e) => Complete(new ShowDesignerElementSettingsPageAction { ScreenCanvasFieldIndex = index });
                 if (!canvas.Editable) continue;
 
@@ -227,11 +229,11 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             return panel;
         }
 
-        private ContextMenuStrip CanvasMenu(ScreenCanvas canvas, ScreenCanvasField field, int index)
+        private ContextMenu CanvasMenu(ScreenCanvas canvas, ScreenCanvasField field, int index)
         {
-            var menu = new ContextMenuStrip();
-            if (field != null && field.HasSettingsPage) menu.Items.Add("Einstellungen...", null, (s, e) => Complete(new ShowDesignerElementSettingsPageAction { ScreenCanvasFieldIndex = index }));
-            menu.Items.Add("Hilfe zum Designer", null, (s, e) => Complete(new CanvasHelpAction { ScreenCanvas = canvas }));
+            var menu = new ContextMenu();
+            if (field != null && field.HasSettingsPage) menu.MenuItems.Add("Einstellungen...", (s, e) => Complete(new ShowDesignerElementSettingsPageAction { ScreenCanvasFieldIndex = index }));
+            menu.MenuItems.Add("Hilfe zum Designer", (s, e) => Complete(new CanvasHelpAction { ScreenCanvas = canvas }));
             return menu;
         }
 
@@ -269,7 +271,10 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             editor.NumberOfChars = Math.Max(1, field.DisplayLength > 0 ? field.DisplayLength : field.LengthInChars);
             editor.WordWrapEnabled = !field.WordWrapDisabled;
             editor.Text = data;
+            // Die Höhe für alle Zeilen bleibt, auch wenn die Maske dem Feld weniger Platz gibt
+            editor.AutoSize = false;
             editor.SetLinesVisible(field.LineCount);
+            editor.MinimumSize = new Size(0, editor.Height);
             return editor;
         }
 
@@ -323,8 +328,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         private void AddFieldFunctions(Control input, ScreenStructure screen)
         {
             var field = (ScreenField)input.Tag;
-            var menu = new ContextMenuStrip();
-            menu.Items.Add("Hilfe zum Feld", null, (s, e) =>
+            var menu = new ContextMenu();
+            menu.MenuItems.Add("Hilfe zum Feld", (s, e) =>
             {
                 // Die Richtlinien (POL) zeigt die Feldhilfe unter den Hinweisen zum Feld
                 var policy = (sessionData.Policy ?? new List<string>()).Concat(screen.Policy).ToList();
@@ -333,31 +338,33 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             });
             foreach (var function in inputs.Contains(input) ? field.Elements.OfType<ScreenFunctionSearch>() : Enumerable.Empty<ScreenFunctionSearch>())
             {
-                if (function is ScreenFunctionSearchCalendar) menu.Items.Add(function.Text, null, (s, e) => ChooseDate(input));
-                else if (function is ScreenFunctionSearchColor) menu.Items.Add(function.Text, null, (s, e) => ChooseColor(input));
-                else if (function is ScreenFunctionSearchFileOpen) menu.Items.Add(function.Text, null, (s, e) => ChooseFile(input, new OpenFileDialog()));
-                else if (function is ScreenFunctionSearchFileSave) menu.Items.Add(function.Text, null, (s, e) => ChooseFile(input, new SaveFileDialog()));
+                if (function is ScreenFunctionSearchCalendar) menu.MenuItems.Add(function.Text, (s, e) => ChooseDate(input));
+                else if (function is ScreenFunctionSearchColor) menu.MenuItems.Add(function.Text, (s, e) => ChooseColor(input));
+                else if (function is ScreenFunctionSearchFileOpen) menu.MenuItems.Add(function.Text, (s, e) => ChooseFile(input, new OpenFileDialog()));
+                else if (function is ScreenFunctionSearchFileSave) menu.MenuItems.Add(function.Text, (s, e) => ChooseFile(input, new SaveFileDialog()));
                 else
                 {
-                    menu.Items.Add(function.Text, null, (s, e) => Complete(new SearchAction { ScreenField = field }));
-                    menu.Items.Add("Nachschlagen", null, (s, e) => Complete(new LookupAction { ScreenField = field }));
-                    menu.Items.Add("Direkt bearbeiten", null, (s, e) => Complete(new DirectEditAction { ScreenField = field }));
+                    menu.MenuItems.Add(function.Text, (s, e) => Complete(new SearchAction { ScreenField = field }));
+                    menu.MenuItems.Add("Nachschlagen", (s, e) => Complete(new LookupAction { ScreenField = field }));
+                    menu.MenuItems.Add("Direkt bearbeiten", (s, e) => Complete(new DirectEditAction { ScreenField = field }));
                 }
             }
 
-            input.ContextMenuStrip = menu;
+            // Mono zeigt in Textfeldern nur das ContextMenu, auch im inneren Textfeld des Editors
+            input.ContextMenu = menu;
+            foreach (var inner in input.Controls.OfType<TextBox>()) inner.ContextMenu = menu;
         }
 
         private void ChooseDate(Control input)
         {
-            using (var dialog = new Form { Text = "Kalender", FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, StartPosition = FormStartPosition.CenterParent, Icon = icon })
+            var picker = new DateTimePicker { Format = DateTimePickerFormat.Short, Location = new Point(Margin, Margin) };
+            DateTime date;
+            if (DateTime.TryParseExact(input.Text, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) picker.Value = date;
+            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(picker.Right + Margin, Margin) };
+            using (var dialog = new Form { Text = "Kalender", FormBorderStyle = FormBorderStyle.FixedDialog, MinimizeBox = false, MaximizeBox = false, ShowInTaskbar = false, ClientSize = new Size(ok.Right + Margin, ok.Bottom + Margin), StartPosition = FormStartPosition.CenterParent, Icon = icon, AcceptButton = ok })
             {
-                var calendar = new MonthCalendar { MaxSelectionCount = 1 };
-                DateTime date;
-                if (DateTime.TryParseExact(input.Text, "dd.MM.yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out date)) calendar.SetDate(date);
-                calendar.DateSelected += (s, e) => dialog.DialogResult = DialogResult.OK;
-                dialog.Controls.Add(calendar);
-                if (dialog.ShowDialog(window) == DialogResult.OK) input.Text = calendar.SelectionStart.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
+                dialog.Controls.AddRange(new Control[] { picker, ok });
+                if (dialog.ShowDialog(window) == DialogResult.OK) input.Text = picker.Value.ToString("dd.MM.yyyy", CultureInfo.InvariantCulture);
             }
         }
 

@@ -225,7 +225,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             {
                 Browse(e.KeyCode == Keys.PageDown ? ContainerActionType.Next : ContainerActionType.Previous);
             }
-            else if (e.KeyCode == Keys.Enter && !(active is ListView) && !(active is TextBox && ((TextBox)active).Multiline) && !(active is Button))
+            else if (e.KeyCode == Keys.Enter && !(active is ListView) && !(active is TextBox && ((TextBox)active).Multiline) && !(active is Button) && !(active is FieldEditor))
             {
                 Complete(new EnterAction());
             }

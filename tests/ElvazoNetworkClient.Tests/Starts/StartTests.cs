@@ -33,6 +33,7 @@ namespace ELVAZO.NetworkClient.Tests.Starts
         public StartTests(StandInServer server)
         {
             this.server = server;
+            Assert.NotEqual(IntPtr.Zero, X11.Display);
         }
 
         public void Dispose()
@@ -176,19 +177,17 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             [DllImport("libX11.so.6")] private static extern IntPtr XDefaultRootWindow(IntPtr display);
             [DllImport("libX11.so.6")] private static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
             [DllImport("libX11.so.6")] private static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
-            [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr display);
+
+            /// <summary>
+            /// Bleibt offen: ohne Client setzt sich Xvfb zurück und weist dabei neue Verbindungen (der gestarteten Programme) ab
+            /// </summary>
+            public static readonly IntPtr Display = XOpenDisplay(IntPtr.Zero);
 
             public static List<IntPtr> Windows(string title)
             {
-                IntPtr display = IntPtr.Zero;
-                for (int i = 0; i < 50 && (display = XOpenDisplay(IntPtr.Zero)) == IntPtr.Zero; i++)
-                    Thread.Sleep(100);
-                Assert.NotEqual(IntPtr.Zero, display);
-                XQueryTree(display, XDefaultRootWindow(display), out _, out _, out IntPtr children, out int count);
-                List<IntPtr> found = Enumerable.Range(0, count).Select(i => Marshal.ReadIntPtr(children, i * IntPtr.Size))
-                    .Where(x => XFetchName(display, x, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name) == title).ToList();
-                XCloseDisplay(display);
-                return found;
+                XQueryTree(Display, XDefaultRootWindow(Display), out _, out _, out IntPtr children, out int count);
+                return Enumerable.Range(0, count).Select(i => Marshal.ReadIntPtr(children, i * IntPtr.Size))
+                    .Where(x => XFetchName(Display, x, out IntPtr name) != 0 && Marshal.PtrToStringAnsi(name) == title).ToList();
             }
         }
     }
