@@ -63,13 +63,13 @@ namespace ELVAZO.NetworkClient.Tests.Views
         }
 
         /// <summary>
-        /// Wartet, bis das Fenster der Sitzung oder einer seiner Dialoge das gesuchte Element zeigt
+        /// Wartet, bis ein Fenster der Sitzung (auch ein Dialog, im Thread ihres Fensters) das gesuchte Element zeigt
         /// </summary>
         private T Find<T>(Func<T, bool> match) where T : Control
         {
             for (int i = 0; i < 300; i++, Thread.Sleep(50))
             {
-                var found = Window == null || !Window.IsHandleCreated ? null : Ui(() => new[] { Window }.Concat(Window.OwnedForms).SelectMany(All).OfType<T>().FirstOrDefault(match));
+                var found = Window == null || !Window.IsHandleCreated ? null : Ui(() => Application.OpenForms.Cast<Form>().Where(x => !x.InvokeRequired).SelectMany(All).OfType<T>().FirstOrDefault(match));
                 if (found != null) return found;
             }
 
@@ -150,7 +150,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         }
 
         [Fact]
-        public void Image_PlaceholderHelpThenLoadedFromServer()
+        public void Image_PlaceholderHelpLoadFromServer_LocalImageShown()
         {
             Start("F12 Bild");
             var box = Find<PictureBox>(x => x.Tag is ScreenImage);
@@ -158,8 +158,17 @@ namespace ELVAZO.NetworkClient.Tests.Views
             Ui(() => box.ContextMenu.MenuItems[0].PerformClick());
             Find<Label>(x => x.Text.Contains("Speicherort: Netzwerk (Multimedia)" + NL + "Bildgrösse: ?"));
             Click("OK");
+
+            // Der Stand-in hat das Bild nicht: die geladene Datei ist leer, die Fläche bleibt leer
             box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
             Ui(() => box.ContextMenu.MenuItems[1].PerformClick());
+            box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
+            Assert.Null(box.Image);
+            Assert.Equal(0, new FileInfo(NetworkClientController.DownloadPath("ELVAZO")).Length);
+
+            // UPI: das andere Bild liegt im lokalen Ordner
+            using (var image = new Bitmap(48, 24)) image.Save(NetworkClientController.DownloadPath("ELVAZO2"));
+            Click("F6 Anderes Bild");
             Assert.Equal(48, Find<PictureBox>(x => x.Tag is ScreenImage && x.Image != null).Image.Width);
             End();
         }
