@@ -7,8 +7,8 @@ packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //'
 runner="$packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 results=$(mktemp -d)
 status=0
-xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" mono "$runner" tests/ElvazoNetworkClient.Tests/bin/ElvazoNetworkClient.Tests.dll \
-    -parallel none -noshadow -appdomains denied -xml "$results/results.xml" || status=$?
+timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24 -noreset" mono "$runner" tests/ElvazoNetworkClient.Tests/bin/ElvazoNetworkClient.Tests.dll \
+    -parallel none -noshadow -xml "$results/results.xml" || status=$?
 python3 - "$results/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find("assembly")
