@@ -22,6 +22,11 @@ namespace ELVAZO.NetworkClient
     {
         private static readonly ITelnoNoLog logger = TelnoNoLogger.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
 
+        /// <summary>
+        /// Das Fortschrittsfenster des Updates wird angezeigt (Mono: zwei Threads dürfen Fenster nicht gleichzeitig aufbauen)
+        /// </summary>
+        private static readonly ManualResetEvent progressBarShown = new ManualResetEvent(false);
+
         [DllImport("User32", EntryPoint = "GetGuiResources")]
         private static extern int GetGuiResources(IntPtr hProcess, int uiFlags);
 
@@ -176,6 +181,7 @@ namespace ELVAZO.NetworkClient
             progressBarForm.Text = "ELVAZO Network Client";
             progressBarForm.Padding = new Padding(1);
             progressBarForm.UseWaitCursor = true;
+            progressBarForm.Shown += (s, e) => progressBarShown.Set();
             Application.Run(progressBarForm);
         }
 
@@ -185,6 +191,7 @@ namespace ELVAZO.NetworkClient
             {
                 var thread = new Thread(ShowUpdateProgressBar);
                 thread.Start(updateVersion);
+                progressBarShown.WaitOne();
                 var filename = Path.Combine(Environment.GetEnvironmentVariable("temp"), "ELVAZO", "ElvazoNetworkClientNET.msi");
                 if (File.Exists(filename))
                 {
