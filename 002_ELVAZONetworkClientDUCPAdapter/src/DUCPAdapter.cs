@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Net.Sockets;
@@ -582,8 +583,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 StringBuilder builder = new StringBuilder();
                 bool[] invalidChars = new bool[256];
 
-                // nun die nicht unterstuetzten Zeichen kennzeichnen
-                byte[] serverInfoBytes = Encoding.Default.GetBytes(serverInfo.ServerCharSet);
+                // nun die nicht unterstuetzten Zeichen kennzeichnen (ein Byte je Zeichen: die ANSI-Codepage, unter Windows Encoding.Default)
+                byte[] serverInfoBytes = Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.ANSICodePage).GetBytes(serverInfo.ServerCharSet);
                 for (short i = 0; i < 256; ++i)
                 {
                     if (i > 31 && serverInfoBytes[i - 32] == i)

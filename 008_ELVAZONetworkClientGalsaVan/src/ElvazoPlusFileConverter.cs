@@ -127,7 +127,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
         }
 
         /// <summary>
-        /// Ein Satz mit fester Länge: Alpha links, Numeric rechtsbündig mit Nullen, Date als yyyyMMdd.
+        /// Ein Satz mit fester Länge: Alpha links, Numeric rechtsbündig mit Nullen, Date (deutsch, TT.MM.JJJJ) als yyyyMMdd.
         /// </summary>
         private static string FormatRecord (ElvazoPlusLayoutSection section, SourceRecord record)
         {
@@ -143,7 +143,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 }
                 else if (field.FieldType == ElvazoPlusLayoutFieldType.Date && value.Length > 0)
                 {
-                    value = DateTime.Parse (value, CultureInfo.CurrentCulture).ToString ("yyyyMMdd", CultureInfo.InvariantCulture);
+                    value = DateTime.Parse (value, CultureInfo.GetCultureInfo ("de-DE")).ToString ("yyyyMMdd", CultureInfo.InvariantCulture);
                 }
                 if (value.Length > field.Length)
                 {

@@ -126,6 +126,7 @@ namespace ELVAZO.NetworkClient.Debug
                 ucSession.ElvazoSession.ResetReadPos();
 
                 openSessionTabs.Remove(tabPage);
+                tabControl.SelectedIndex = 0;
                 tabControl.TabPages.Remove(tabPage);
             }
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Configuration;
+using System.IO;
 
 namespace ELVAZO.NetworkClient.Debug.Properties
 {
@@ -12,13 +14,17 @@ namespace ELVAZO.NetworkClient.Debug.Properties
         }
 
         /// <summary>
-        /// Ordner der Client-Logs (TelnoNoAppender, App.config: %envFolderPath{LocalApplicationData}/ELVAZO/Logs), Umgebungsvariablen werden aufgelöst.
+        /// Ordner der Client-Logs, Umgebungsvariablen werden aufgelöst; leer: der Ordner des TelnoNoAppenders (App.config: %envFolderPath{LocalApplicationData}/ELVAZO/Logs)
         /// </summary>
         [ApplicationScopedSetting]
-        [DefaultSettingValue("%HOME%/.local/share/ELVAZO/Logs")]
+        [DefaultSettingValue("")]
         public string LogPath
         {
-            get { return (string)this["LogPath"]; }
+            get
+            {
+                string path = (string)this["LogPath"];
+                return path.Length > 0 ? path : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ELVAZO", "Logs");
+            }
         }
     }
 }

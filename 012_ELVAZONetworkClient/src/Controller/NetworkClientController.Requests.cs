@@ -44,11 +44,6 @@ namespace ELVAZO.NetworkClient.Controller
 
         private static readonly FieldInfo configValues = typeof(ConfigBase).GetField("values", BindingFlags.NonPublic | BindingFlags.Instance);
 
-        /// <summary>
-        /// Die Richtlinien des Servers (POL), für die Feldhilfe
-        /// </summary>
-        public List<string> Policy { get; private set; }
-
         private List<string> fileDownloadLines;
 
         private string downloadFile;
@@ -196,11 +191,18 @@ namespace ELVAZO.NetworkClient.Controller
         }
 
         /// <summary>
-        /// FIL: die geladene Datei wird geöffnet (DOWNLOADPRINT: gedruckt)
+        /// FIL: die geladene Datei wird geöffnet (DOWNLOADPRINT: gedruckt); das Bild eines Bildelements zeigt die Maske,
+        /// fehlt es auf dem Server, bleibt keine leere Datei liegen
         /// </summary>
         private void Adapter_BinaryFileLoaded(object sender, BinaryFileLoadedEventArgs e)
         {
             string file = downloadFile ?? DownloadPath(e.FileName);
+            if (downloadFile == null)
+            {
+                if (new FileInfo(file).Length == 0) File.Delete(file);
+                return;
+            }
+
             bool print = downloadAction == DelayedDownloadAction.Print;
             downloadFile = null;
             downloadAction = DelayedDownloadAction.None;
@@ -263,8 +265,7 @@ namespace ELVAZO.NetworkClient.Controller
 
         private void Adapter_PolicyReceived(object sender, NetworkClientEventArgs e)
         {
-            Policy = e.SessionData.Policy;
-            logger.ClientFormat("Richtlinien empfangen: {0}", string.Join(" / ", Policy));
+            logger.ClientFormat("Richtlinien empfangen: {0}", string.Join(" / ", e.SessionData.Policy));
         }
 
         /// <summary>

@@ -33,11 +33,6 @@ namespace ELVAZO.NetworkClient.Controller
 
         public INetworkClientView View { get; set; }
 
-        /// <summary>
-        /// Die vom Server gemeldeten Zeichen (CS2), true = vom Server unterstützt
-        /// </summary>
-        public bool[] CharMask { get; private set; }
-
         public event EventHandler<NetworkClientEventArgs> Closing;
 
         public event EventHandler<NetworkClientEventArgs> LoggedOn;
@@ -58,7 +53,7 @@ namespace ELVAZO.NetworkClient.Controller
             commandLine = (commandLine ?? "").Trim().Trim('"');
             if (commandLine.EndsWith(".elvazoPgm", StringComparison.OrdinalIgnoreCase) && File.Exists(commandLine))
             {
-                commandLine = File.ReadAllText(commandLine);
+                commandLine = File.ReadAllText(commandLine).Trim();
             }
 
             var sessionData = new SessionData { LoginProgram = MenuProgram, LoginFkt = "0", LoginLsf = "0", LoginIdx = "" };
@@ -139,8 +134,7 @@ namespace ELVAZO.NetworkClient.Controller
             Adapter.ExtendedIndexRequestedEvent += (s, e) => e.ExtendedIndex = e.SessionData.ExtendedIndex ?? "";
             Adapter.ShowStatusEvent += (s, e) => View.ShowStatus(e.SessionData);
             Adapter.LoggedOn += Adapter_LoggedOn;
-            Adapter.InvalidCharSetEvent += (s, e) => CharMask = e.InvalidChars;
-            // Die View gibt sie ihren mehrzeiligen Feldern (ucFieldEditor.InvalidCharMask)
+            // Die vom Server unterstützten Zeichen (CS2): die View gibt sie ihren mehrzeiligen Feldern (ucFieldEditor.InvalidCharMask)
             Adapter.InvalidCharSetEvent += (s, e) => (e.SessionData.ConfigClient.PresentationConfig = e.SessionData.ConfigClient.PresentationConfig ?? new ConfigPresentation()).InvalidCharMask = e.InvalidChars;
 
             // Die weiteren Anfragen des Servers (Dateiausgabe, Binärdateien, Befehle, Einstellungen, Archiv)

@@ -149,6 +149,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             if (!screenImage.IfsImage) screenImage.Image = resource;
             var original = resource.Exists ? resource.OriginalImage : null;
             box.Image = original == null ? null : original.Image ?? original.BiggestIcon?.ToBitmap();
+            if (original != null) box.HandleCreated += (s, e) => ShowImage(box, resource);
             if (!active) return box;
 
             var link = screenImage.Elements.OfType<ScreenFunctionImageWeblink>().FirstOrDefault(x => !string.IsNullOrEmpty(x.Link));
@@ -171,6 +172,34 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             });
             box.ContextMenu = menu;
             return box;
+        }
+
+        /// <summary>
+        /// Das Bild in der Grösse des Elements: mit Sessionmanager skaliert er es, sonst der Client; bis es skaliert ist (Reload), bleibt das Original
+        /// </summary>
+        private void ShowImage(PictureBox box, ResourceMultiSizeImage resource)
+        {
+            EventHandler resized = null;
+            resized = (s, e) =>
+            {
+                resource.Reload -= resized;
+                try
+                {
+                    window.BeginInvoke((Action)(() =>
+                    {
+                        if (!box.IsDisposed) box.Image = resource.GetImage(box.Width, box.Height) ?? box.Image;
+                    }));
+                }
+                catch (InvalidOperationException)
+                {
+                    // Das Fenster ist schon geschlossen
+                }
+            };
+            resource.Reload += resized;
+            var image = resource.GetImage(box.Width, box.Height);
+            if (image == null) return;
+            resource.Reload -= resized;
+            box.Image = image;
         }
 
         private void OpenLink(string link)

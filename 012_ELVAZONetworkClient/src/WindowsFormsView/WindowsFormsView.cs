@@ -68,7 +68,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
 
         public void Uninit()
         {
-            // Als Hauptfenster geschlossen beendet es die Nachrichtenschleife seines Threads
+            // Als Hauptfenster geschlossen beendet es die Nachrichtenschleife seines Threads; ist er beendet, bleibt nichts zu schliessen
+            if (!uiThread.IsAlive || window.IsDisposed) return;
             Ui(() => { closingAllowed = true; context.MainForm = window; window.Close(); });
             uiThread.Join(5000);
         }
@@ -120,6 +121,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
                 pending = request;
                 logger.Key("TIME USER_START");
             });
+            WaitForUi(((IAsyncResult)request.Task).AsyncWaitHandle);
             return request.Task.Result;
         }
 
@@ -172,11 +174,25 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         {
             try
             {
-                return (T)window.Invoke(func);
+                if (!window.InvokeRequired) return func();
+                var result = window.BeginInvoke(func);
+                WaitForUi(result.AsyncWaitHandle);
+                return (T)window.EndInvoke(result);
             }
             catch (Exception ex) when (!(ex is WindowsFormsViewException || ex is ThreadAbortException))
             {
                 throw new WindowsFormsViewException("Fehler in der Anzeige.", ex);
+            }
+        }
+
+        /// <summary>
+        /// Wartet auf den Thread des Fensters, solange er läuft
+        /// </summary>
+        private void WaitForUi(WaitHandle done)
+        {
+            while (!done.WaitOne(100))
+            {
+                if (!uiThread.IsAlive) throw new WindowsFormsViewException("Fehler in der Anzeige.", new InvalidOperationException("Das Fenster ist geschlossen."));
             }
         }
 
@@ -465,10 +481,18 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
                     column.Alignment == ScreenColumnAlignment.Right ? HorizontalAlignment.Right : column.Alignment == ScreenColumnAlignment.Center ? HorizontalAlignment.Center : HorizontalAlignment.Left);
             }
 
+            var blinking = new List<ListViewItem.ListViewSubItem>();
             foreach (var record in container.Records)
             {
-                AddRecord(listView, record, "");
-                foreach (var subRecord in record.SubRecords) AddRecord(listView, subRecord, "    ");
+                AddRecord(listView, container.Columns, record, "", blinking);
+                foreach (var subRecord in record.SubRecords) AddRecord(listView, container.Columns, subRecord, "    ", blinking);
+            }
+
+            if (blinking.Count > 0)
+            {
+                var blink = new System.Windows.Forms.Timer { Interval = 500, Enabled = true };
+                blink.Tick += (s, e) => blinking.ForEach(Invert);
+                listView.Disposed += (s, e) => blink.Dispose();
             }
 
             if (listView.Items.Count > 0) listView.Items[0].Selected = true;
@@ -483,11 +507,32 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
             return listView;
         }
 
-        private static void AddRecord(ListView listView, ScreenRecord record, string indent)
+        /// <summary>
+        /// Ein Satz der Liste: die Farbe der Spalte (COL) als Hintergrund ihrer Zellen, der Effekt der Zelle (RCO): invers, blinkend (im Wechsel invers), hervorgehoben (fett)
+        /// </summary>
+        private static void AddRecord(ListView listView, List<ScreenColumn> columns, ScreenRecord record, string indent, List<ListViewItem.ListViewSubItem> blinking)
         {
-            var item = new ListViewItem(record.Cells.Select((c, i) => (i == 0 ? indent : "") + c.FirstLine).DefaultIfEmpty("").ToArray()) { Tag = record };
+            var item = new ListViewItem(record.Cells.Select((c, i) => (i == 0 ? indent : "") + c.FirstLine).DefaultIfEmpty("").ToArray()) { Tag = record, UseItemStyleForSubItems = false };
             if (!record.Selectable) item.ForeColor = Color.Gray;
+            for (int i = 0; i < record.Cells.Count; i++)
+            {
+                var cell = item.SubItems[i];
+                cell.ForeColor = item.ForeColor;
+                cell.BackColor = i < columns.Count && columns[i].AlternativeColor.HasValue ? columns[i].AlternativeColor.Value : listView.BackColor;
+                var effect = record.Cells[i].Effect;
+                if (effect == ScreenCellEffect.Inverse) Invert(cell);
+                else if (effect == ScreenCellEffect.Blink) blinking.Add(cell);
+                else if (effect == ScreenCellEffect.Show) cell.Font = new Font(listView.Font, FontStyle.Bold);
+            }
+
             listView.Items.Add(item);
+        }
+
+        private static void Invert(ListViewItem.ListViewSubItem cell)
+        {
+            var fore = cell.ForeColor;
+            cell.ForeColor = cell.BackColor;
+            cell.BackColor = fore;
         }
 
         private void AddPopups(ToolStripItemCollection items, IEnumerable<ScreenElement> elements, ListView listView, ScreenContainer container)

@@ -1,14 +1,18 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using ELVAZO.NetworkClient.Debug;
+using ELVAZO.NetworkClient.Debug.Properties;
+using ELVAZO.NetworkClient.Tests.Client;
 using log4net;
 using log4net.Config;
 using Xunit;
@@ -22,10 +26,13 @@ namespace ELVAZO.NetworkClient.Tests.Debug
         public LogViewerTests()
         {
             Directory.CreateDirectory(folder);
+            // der Ordner, den der Viewer liest
+            Settings.Default["LogPath"] = folder;
         }
 
         public void Dispose()
         {
+            Settings.Default["LogPath"] = "";
             Directory.Delete(folder, true);
         }
 
@@ -42,60 +49,131 @@ namespace ELVAZO.NetworkClient.Tests.Debug
             return typeof(DebugForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
         }
 
+        private static T Get<T>(DebugForm form, string field)
+        {
+            return (T)typeof(DebugForm).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
         private static string Root([CallerFilePath] string path = "")
         {
             return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", "..", ".."));
         }
 
         [Fact]
-        public void SessionListFromLogFolder()
+        public void ViewerListsNewestFirst_FollowsActiveLog_ClosingTabShowsOverview()
         {
             Log(1, int.MaxValue, true, "10 1 KEY Program - START SESSION", "90 1 KEY Program - END");
-            Log(3, int.MaxValue, true, "10 1 KEY Program - START SESSION", "90 1 KEY Program - END");
-            Log(2, int.MaxValue, true, "10 1 KEY Program - START SESSION", "90 1 KEY Program - END");
+            Log(2, int.MaxValue, false, "10 1 KEY Program - START SESSION", "50 1 ERROR Program - ELVAZO Network Client");
+            string file = Log(3, Process.GetCurrentProcess().Id, true, "\uFEFF10 1 KEY Program - START SESSION");
             File.WriteAllText(Path.Combine(folder, "notes.txt"), "");
-            Environment.SetEnvironmentVariable("ELVAZO_TEST_LOGS", folder);
-
-            var sessions = ElvazoSessionReader.GetLast1000Sessions("%ELVAZO_TEST_LOGS%");
-
-            Assert.Equal(new[] { 3, 2, 1 }, sessions.Select(x => x.StartTime.Day));
-        }
-
-        [Fact]
-        public void ActiveEndedAndFaultyLogs()
-        {
-            Log(1, int.MaxValue, true, "10 1 KEY Program - START SESSION", "90 1 KEY Program - END");
-            Log(2, int.MaxValue, false, "10 1 KEY Program - START SESSION", "50 1 ERROR Program - ELVAZO Network Client", "System.IO.IOException: -1 wurde empfangen.");
-            Log(3, Process.GetCurrentProcess().Id, true, "10 1 KEY Program - START SESSION");
-
-            var sessions = ElvazoSessionReader.GetLast1000Sessions(folder);
-
-            // aktiv: der schreibende Prozess läuft noch; fehlerhaft: ohne END beendet (diese werden übermittelt)
-            Assert.Equal(new[] { true, false, false }, sessions.Select(x => x.StillActive));
-            Assert.Equal(new[] { false, false, true }, sessions.Select(x => x.NormallyEnded));
-            Assert.Equal(new[] { true, false, true }, sessions.Select(x => x.Debug));
-        }
-
-        [Fact]
-        public void LiveLinesOfActiveLog()
-        {
-            string file = Log(1, Process.GetCurrentProcess().Id, true, "\uFEFF10 1 KEY Program - START SESSION");
-            var session = new ElvazoSession(file);
             using (var form = new DebugForm())
             {
-                typeof(DebugForm).GetField("sessionList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, new List<ElvazoSession>());
-                Call(form, "AddTab", session);
-                var view = (ucElvazoSession)form.Controls.OfType<TabControl>().Single().TabPages[1].Tag;
+                form.Show();
+                // aktiv (der schreibende Prozess läuft), ohne END beendet (fehlerhaft), beendet
+                Assert.Equal(new[] { Color.LightBlue, Color.LightSalmon, Color.White }, Get<ListView>(form, "listView").Items.Cast<ListViewItem>().Select(x => x.BackColor));
+                var tabs = Get<TabControl>(form, "tabControl");
+                var page = tabs.TabPages.Cast<TabPage>().Single(x => x.Tag is ucElvazoSession);
+                var view = (ucElvazoSession)page.Tag;
                 Assert.Equal(1, view.LogEntryCount);
 
                 // die zweite Zeile wird noch geschrieben
                 File.AppendAllText(file, "20 1 DEBUG Program - eins\n30 1 DEBUG Program - zw");
-                Assert.True(session.ReadInfo());
-                form.AppendLog(session);
+                Assert.True(view.ElvazoSession.ReadInfo());
+                form.AppendLog(view.ElvazoSession);
                 Assert.Equal(2, view.LogEntryCount);
-
                 File.AppendAllText(file, "ei\n");
-                Assert.Equal(new[] { "30 1 DEBUG Program - zwei" }, session.RetrieveNewLines());
+                Assert.Equal(new[] { "30 1 DEBUG Program - zwei" }, view.ElvazoSession.RetrieveNewLines());
+
+                // Datei, Schließen mit einer gewählten Zeile: zurück in der Übersicht
+                var lines = view.Controls.OfType<ListView>().Single();
+                lines.Items[0].Selected = true;
+                form.ActiveControl = lines;
+                Call(form, "schliessenToolStripMenuItem_Click", form, EventArgs.Empty);
+                Assert.Equal(new[] { 0, 1 }, new[] { tabs.SelectedIndex, tabs.TabPages.Count });
+                Assert.Equal("1 aktive Sessions, 3 Logdateien insgesamt", Get<ToolStripStatusLabel>(form, "status").Text);
+            }
+        }
+
+        [Fact]
+        public void UploadSendsFaultyLogsToTheLogServer()
+        {
+            const string login = "20 1 NETWORK ELVAZO.NetworkClient.DUCPAdapter.ProtocolParser - S: USR\tMEIER     \t**********\tELVLIB    \tPGM001    \t";
+            Log(1, int.MaxValue, true, "10 1 KEY Program - START SESSION", login, "90 1 KEY Program - END");
+            string faulty = Log(2, int.MaxValue, false, "10 1 KEY Program - START SESSION", login, "50 1 ERROR Program - ELVAZO Network Client");
+            string uploads = Path.Combine(folder, "uploads");
+            int port = StandInServer.FreePort();
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            using (var server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Root(), "stubs", "LogServer", "logserver.py") + "\" \"" + uploads + "\" " + port) { UseShellExecute = false }))
+            using (var form = new DebugForm())
+            {
+                // der Logserver der Adresse im Code ist der Stand-in auf 127.0.0.1
+                WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", port);
+                // wie im Thread des Programms: was der Upload meldet, kommt in der Nachrichtenschleife des Viewers an
+                SynchronizationContext context = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new FormContext(form));
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                string answer = null;
+                var close = new System.Windows.Forms.Timer { Interval = 50 };
+                var watch = Stopwatch.StartNew();
+                close.Tick += (s, e) =>
+                {
+                    // die Meldung am Ende (MessageBox) schliessen, nach 30 s auch den Fortschritt: dann schlägt der Test fehl, statt zu warten
+                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.Visible && x != form && (!(x is UploadForm) || watch.ElapsedMilliseconds > 30000)).ToList())
+                    {
+                        answer = box.Text;
+                        box.Close();
+                    }
+                };
+                try
+                {
+                    for (int i = 0; i < 100 && !IsListening(port); i++) Thread.Sleep(100);
+                    form.Show();
+                    close.Start();
+                    Call(form, "fehlerhafteLogsÜbermittelnToolStripMenuItem_Click", form, EventArgs.Empty);
+                }
+                finally
+                {
+                    close.Dispose();
+                    WindowsFormsSynchronizationContext.AutoInstall = true;
+                    SynchronizationContext.SetSynchronizationContext(context);
+                    WebRequest.DefaultWebProxy = proxy;
+                    server.Kill();
+                }
+
+                Assert.Equal(form.Text, answer);
+                Assert.Equal(new[] { Path.GetFileName(faulty) }, Directory.GetFiles(Path.Combine(uploads, "MEIER")).Select(Path.GetFileName));
+                Assert.Equal(File.ReadAllText(faulty), File.ReadAllText(Path.Combine(uploads, "MEIER", Path.GetFileName(faulty))));
+            }
+        }
+
+        /// <summary>
+        /// Gibt, was der BackgroundWorker meldet, an den Thread des Formulars (mono: WindowsFormsSynchronizationContext an den Thread, der ihn zuerst
+        /// nutzte, in den Tests vielleicht das Fenster eines früheren Tests)
+        /// </summary>
+        private sealed class FormContext : SynchronizationContext
+        {
+            private readonly Control form;
+
+            public FormContext(Control form)
+            {
+                this.form = form;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                form.BeginInvoke(callback, state);
+            }
+        }
+
+        private static bool IsListening(int port)
+        {
+            try
+            {
+                using (new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
             }
         }
 

@@ -61,9 +61,14 @@ namespace ELVAZO.NetworkClient.Tests.FileMaker
         }
 
         [Fact]
-        public void UnknownTypeIsRejected()
+        public void UnknownTypeIsRejected_AccessEndsInOwnMessage()
         {
             Assert.Throws<NotSupportedException>(() => TargetFileFactory.GetInstance("PDF"));
+            // Ohne Access (kein COM): die eigene Meldung, die der Client anzeigt
+            using (ITargetFile target = TargetFileFactory.GetInstance("ACCDB"))
+            {
+                Assert.Contains("Microsoft Access nicht installiert", Assert.Throws<NotSupportedException>(() => target.Init(Path.Combine(Path.GetTempPath(), "liste.accdb"), "PGM1", "@A")).Message);
+            }
         }
 
         [Fact]

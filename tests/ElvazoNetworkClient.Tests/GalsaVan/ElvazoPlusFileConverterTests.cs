@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using ELVAZO.NetworkClient.GalsaVan;
@@ -23,16 +24,29 @@ namespace ELVAZO.NetworkClient.Tests.GalsaVan
             return path;
         }
 
+        private static int ZaltaRix (params string[] args)
+        {
+            return ELVAZO.NetworkClient.ZaltaRix.Program.Main (new[] { typeof (SourceRecord).Assembly.Location, layout }.Concat (args).ToArray ());
+        }
+
         [Theory]
-        [InlineData ("a.csv", "AUFTRAG\nSATZART;AUFTRAGNR;DATUM;KUNDENNR\nSATZART;ARTIKEL;MENGE\nK;4711;2024-01-15;100\nP;A-100;3\n")]
-        [InlineData ("a.xml", "<GalsaVan><AUFTRAG><AUFTRAGNR>4711</AUFTRAGNR><DATUM>2024-01-15</DATUM><KUNDENNR>100</KUNDENNR>" +
+        [InlineData ("a.csv", "AUFTRAG\nSATZART;AUFTRAGNR;DATUM;KUNDENNR\nSATZART;ARTIKEL;MENGE\nK;4711;03.04.2026;100\nP;A-100;3\n")]
+        [InlineData ("a.xml", "<GalsaVan><AUFTRAG><AUFTRAGNR>4711</AUFTRAGNR><DATUM>03.04.2026</DATUM><KUNDENNR>100</KUNDENNR>" +
                               "<POS><ARTIKEL>A-100</ARTIKEL><MENGE>3</MENGE></POS></AUFTRAG></GalsaVan>")]
-        public void ZaltaRixConvertsImportFileByLayout (string name, string content)
+        public void ZaltaRixConvertsImportFileByLayout_GermanDatesOnEveryMachine (string name, string content)
         {
             var target = Path.Combine (dir, "ziel.txt");
-            var plugin = typeof (SourceRecord).Assembly.Location;
-            Assert.Equal (0, ELVAZO.NetworkClient.ZaltaRix.Program.Main (new[] { plugin, layout, Write (name, content), target }));
-            Assert.Equal (new[] { "0000471120240115000100", "A-100     00003" }, File.ReadAllLines (target));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo ("en-US");
+            try
+            {
+                Assert.Equal (0, ZaltaRix (Write (name, content), target));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal (new[] { "0000471120260403000100", "A-100     00003" }, File.ReadAllLines (target));
         }
 
         [Fact]
@@ -60,8 +74,18 @@ namespace ELVAZO.NetworkClient.Tests.GalsaVan
         [Fact]
         public void XlsEndsInNoProviderFailure ()
         {
-            Assert.Null (ElvazoPlusFileConverter.FindOleDBAceProvider ());
-            Assert.Equal (4, ElvazoPlusFileConverter.Main (new[] { layout, Path.Combine (dir, "a.xls"), Path.Combine (dir, "ziel.txt") }));
+            var error = new StringWriter ();
+            TextWriter console = Console.Error;
+            Console.SetError (error);
+            try
+            {
+                Assert.Equal (4, ZaltaRix (Path.Combine (dir, "a.xls"), Path.Combine (dir, "ziel.txt")));
+            }
+            finally
+            {
+                Console.SetError (console);
+            }
+            Assert.Contains ("kein Daten-Provider", error.ToString ());
         }
     }
 }

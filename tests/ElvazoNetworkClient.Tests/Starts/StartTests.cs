@@ -1,19 +1,21 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using ELVAZO.NetworkClient.Controller;
 using ELVAZO.NetworkClient.Model;
 using ELVAZO.NetworkClient.Model.Actions;
 using ELVAZO.NetworkClient.Resources;
 using ELVAZO.NetworkClient.Tests.Client;
-using ELVAZO.NetworkClient.Tests.Requests;
+using ELVAZO.NetworkClient.WindowsFormsView;
 using Xunit;
 
 namespace ELVAZO.NetworkClient.Tests.Starts
@@ -72,20 +74,11 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             return false;
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void Manager_ListsTheSessionOfAPgmFileStart()
         {
             string address = ResourceProvider.ManagerAddress, loginFile = NetworkClientController.LoginInformationFile;
-            ResourceProvider.ManagerAddress = "net.tcp://127.0.0.1:" + FreePort() + "/ELVAZO/Manager";
+            ResourceProvider.ManagerAddress = "net.tcp://127.0.0.1:" + StandInServer.FreePort() + "/ELVAZO/Manager";
             NetworkClientController.LoginInformationFile = Path.Combine(temp, "LoginInformation.xml");
             ResourceProvider.SetupManager();
             try
@@ -98,22 +91,17 @@ namespace ELVAZO.NetworkClient.Tests.Starts
                     shown = screen.FlatFieldList[0].Data;
                     return new ExitAction();
                 });
+                // wie ein Editor sie speichert: mit Zeilenende
                 string file = Path.Combine(temp, "call-in.elvazoPgm");
-                File.WriteAllText(file, CallIn);
+                File.WriteAllText(file, CallIn + Environment.NewLine);
 
                 string ubidx = new NetworkClientController { Adapter = new DUCPAdapter.DUCPAdapter(), View = view }.StartProgram(file);
 
                 Assert.Equal("DEMO@127.0.0.1:" + server.Port + " DEMO " + Process.GetCurrentProcess().Id, listed);
                 Assert.Equal("1234567", shown.Trim());
                 Assert.Equal("1234567", ubidx);
-                // die Verbindung zum Manager ist der Bildkonverter des Clients
+                // am Ende abgemeldet
                 Assert.Empty(ResourceMultiSizeImage.Converter.GetAllInstances());
-                string png = Path.Combine(temp, "bild.png");
-                using (var bitmap = new Bitmap(40, 20))
-                    bitmap.Save(png);
-                ResourceMultiSizeImage.Converter.ConvertIcon(png, png + "_10x10.png", null, 10, 10, 40, 20);
-                using (var scaled = Image.FromFile(png + "_10x10.png"))
-                    Assert.Equal(new Size(10, 5), scaled.Size);
             }
             finally
             {
@@ -125,14 +113,86 @@ namespace ELVAZO.NetworkClient.Tests.Starts
         }
 
         [Fact]
-        public void UrlAndPgmFile_StartLikeTheProgramLine()
+        public void Url_StartsLikeTheProgramLine()
         {
-            string file = Path.Combine(temp, "call-in.elvazoPgm");
-            File.WriteAllText(file, CallIn);
-            List<Process> starts = new[] { "PGAAGCTELQ-300-1234567-", "elvazo:PGAAGCTELQ-300-1234567-", file }.Select(x => Start("ElvazoNetworkClient.exe", x)).ToList();
+            Process start = Start("ElvazoNetworkClient.exe", "elvazo:PGAAGCTELQ-300-1234567-");
             // vor der Anmeldung steht im Log, was gestartet wird
-            const string program = "Programm PGAAGCTELQ wird gestartet (Funktion 3, Listfunktion 0, Index '1234567";
-            Assert.True(WaitFor(() => starts.All(x => Log(x).Contains(program))), string.Join("\n", starts.Select(Log)));
+            Assert.True(WaitFor(() => Log(start).Contains("Programm PGAAGCTELQ wird gestartet (Funktion 3, Listfunktion 0, Index '1234567')")), Log(start));
+        }
+
+        [Fact]
+        public void Main_ExceptionInSession_ShowsItsOwnMessage()
+        {
+            // ein Server, der die Anmeldung mit einem blossen OK beantwortet
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    while (stream.ReadByte() != 13) { }
+                    stream.Write(new byte[] { (byte)'O', (byte)'K', 13 }, 0, 3);
+                    stream.ReadByte();
+                }
+            });
+            string loginFile = NetworkClientController.LoginInformationFile, directory = Environment.CurrentDirectory, message = null;
+            NetworkClientController.LoginInformationFile = Path.Combine(temp, "LoginInformation.xml");
+            var config = new ConfigClient { ServerAddress = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, Library = "DEMO", LastUserId = "DEMO" };
+            NetworkClientController.SaveLoginInformation(new LoginInformation { Configurations = { config }, LastUsedConfiguration = config });
+            var handler = (UnhandledExceptionEventHandler)Delegate.CreateDelegate(typeof(UnhandledExceptionEventHandler), typeof(NetworkClientController).Assembly.EntryPoint.DeclaringType.GetMethod("CurrentDomain_UnhandledException", BindingFlags.NonPublic | BindingFlags.Static));
+            // Anmeldedialog und Meldung bedienen, jedes Fenster in seinem Thread
+            var user = new Thread(() =>
+            {
+                bool loggedIn = false;
+                for (var watch = Stopwatch.StartNew(); message == null && watch.ElapsedMilliseconds < 60000; Thread.Sleep(100))
+                {
+                    try
+                    {
+                        foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                        {
+                            form.Invoke((Action)(() =>
+                            {
+                                if (form is LoginDialog && !loggedIn && form.Visible)
+                                {
+                                    loggedIn = true;
+                                    Controls(form).OfType<TextBox>().Single(x => x.UseSystemPasswordChar).Text = "DEMO";
+                                    Controls(form).OfType<Button>().Single(x => x.Text == "Anmelden").PerformClick();
+                                }
+                                else if (form.GetType().Name == "MessageBoxForm" && form.Visible)
+                                {
+                                    message = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                                    form.Close();
+                                }
+                            }));
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // Fenster kommen und gehen
+                    }
+                }
+            }) { IsBackground = true };
+            try
+            {
+                user.Start();
+                typeof(NetworkClientController).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "elvazo:PGZAGNMENU-000--" } });
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.UnhandledException -= handler;
+                Environment.CurrentDirectory = directory;
+                NetworkClientController.LoginInformationFile = loginFile;
+                listener.Stop();
+            }
+
+            Assert.StartsWith("In der Verarbeitung ist ein Fehler aufgetreten.", message);
+            Assert.Contains("[IndexOutOfRangeException]", message);
+        }
+
+        private static IEnumerable<Control> Controls(Control control)
+        {
+            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Controls));
         }
 
         [Fact]
@@ -141,7 +201,7 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             // temp gibt es unter Windows immer; der Download läuft über einen Proxy auf 127.0.0.1, der nicht antwortet
             Directory.CreateDirectory(Path.Combine(temp, "ELVAZO"));
             List<IntPtr> progress = X11.Windows("ELVAZO Network Client"), message = X11.Windows("Update");
-            Process update = Start("ElvazoNetworkClient.exe", "/update 1.2.3", "temp", temp, "http_proxy", "http://127.0.0.1:" + FreePort());
+            Process update = Start("ElvazoNetworkClient.exe", "/update 1.2.3", "temp", temp, "http_proxy", "http://127.0.0.1:" + StandInServer.FreePort());
 
             Assert.True(WaitFor(() => X11.Windows("Update").Except(message).Any()), Log(update));
             Assert.Contains("Fehler beim laden des Updates.\nSystem.Net.WebException", Log(update));

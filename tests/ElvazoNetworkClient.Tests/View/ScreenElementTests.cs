@@ -1,16 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using ELVAZO.NetworkClient.Controller;
 using ELVAZO.NetworkClient.Model;
 using ELVAZO.NetworkClient.Tests.Client;
-using ELVAZO.NetworkClient.Tests.Requests;
+using ELVAZO.NetworkClient.Resources;
 using ELVAZO.NetworkClient.WindowsFormsView.Chart;
 using ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor;
 using ELVAZO.NetworkClient.WindowsFormsView.Statusbar;
@@ -21,88 +18,21 @@ namespace ELVAZO.NetworkClient.Tests.Views
     /// <summary>
     /// Job 7: die Elemente der Masken im echten Fenster (WindowsFormsView), mit Controller und Adapter gegen den Stand-in.
     /// </summary>
-    public class ScreenElementTests : IClassFixture<StandInServer>, IDisposable
+    public class ScreenElementTests : StandInSession
     {
         private static readonly string NL = Environment.NewLine;
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "elvazo-view-" + Guid.NewGuid().ToString("N"));
-        private readonly TestView view = new TestView { Window = new WindowsFormsView.WindowsFormsView() };
-        private readonly NetworkClientController controller;
-        private Task<string> session;
 
-        public ScreenElementTests(StandInServer server)
+        public ScreenElementTests(StandInServer server) : base(server)
         {
-            Directory.CreateDirectory(folder);
-            view.Port = server.Port;
-            NetworkClientController.LoginInformationFile = Path.Combine(folder, "LoginInformation.xml");
-            NetworkClientController.DownloadFolder = Path.Combine(folder, "geladen");
-            controller = new NetworkClientController { Adapter = new DUCPAdapter.DUCPAdapter(), View = view };
-        }
-
-        public void Dispose()
-        {
-            // Nach einem Fehler: das Fenster der hängenden Sitzung schliessen
-            if (session != null && !session.IsCompleted && Window != null) view.Window.Uninit();
-            Directory.Delete(folder, true);
-        }
-
-        private Form Window => (Form)typeof(WindowsFormsView.WindowsFormsView).GetField("window", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.Window);
-
-        private T Ui<T>(Func<T> func)
-        {
-            return (T)Window.Invoke(func);
-        }
-
-        private void Ui(Action action)
-        {
-            Window.Invoke(action);
-        }
-
-        private static IEnumerable<Control> All(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(All));
-        }
-
-        /// <summary>
-        /// Wartet, bis ein Fenster der Sitzung (auch ein Dialog, im Thread ihres Fensters) das gesuchte Element zeigt
-        /// </summary>
-        private T Find<T>(Func<T, bool> match) where T : Control
-        {
-            for (int i = 0; i < 300; i++, Thread.Sleep(50))
-            {
-                var found = Window == null || !Window.IsHandleCreated ? null : Ui(() => Application.OpenForms.Cast<Form>().Where(x => !x.InvokeRequired).SelectMany(All).OfType<T>().FirstOrDefault(match));
-                if (found != null) return found;
-            }
-
-            throw new TimeoutException("Nicht angezeigt: " + typeof(T).Name);
-        }
-
-        private static bool Named(Control control, string name)
-        {
-            return (control.Tag as ScreenElement)?.Name == name || (control.Tag as ScreenCanvasField)?.Name == name;
-        }
-
-        /// <summary>
-        /// Klickt die Schaltfläche, bis die Maske neu aufgebaut ist (die Schaltfläche ist dann weg)
-        /// </summary>
-        private void Click(string text)
-        {
-            var button = Find<Button>(x => x.Text == text);
-            try
-            {
-                for (int i = 0; i < 150 && !Ui(() => button.IsDisposed); i++, Thread.Sleep(100)) Ui(() => button.PerformClick());
-            }
-            catch (Exception) when (Window.IsDisposed)
-            {
-                // Sitzungsende: das Fenster ist zu
-            }
+            view.Window = new WindowsFormsView.WindowsFormsView();
         }
 
         /// <summary>
         /// Anmelden, Name eingeben und im Menü die Taste wählen
         /// </summary>
-        private void Start(string key)
+        private void OpenMenu(string key)
         {
-            session = Task.Run(() => controller.StartProgram(""));
+            Start("");
             var name = Find<TextBox>(x => Named(x, "NAME"));
             Ui(() => name.Text = "Test");
             Click("Eingabe");
@@ -123,7 +53,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void Chart_ShowsFieldValuesAsChartType()
         {
-            Start("F10 Diagramm");
+            OpenMenu("F10 Diagramm");
             var chart = Find<ChartControl>(x => x.Items.Count == 3);
             Assert.Equal(new[] { "Januar 120", "Februar 80", "Q1 Ende 150" }, chart.Items.Select(x => x.Text + " " + x.Value));
             Assert.Equal(ChartType.Bar, chart.Type);
@@ -135,7 +65,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void Matrix_TypedCellSentBack_ErrorMarked()
         {
-            Start("F11 Matrix");
+            OpenMenu("F11 Matrix");
             Find<Label>(x => x.Text == "Süd");
             Assert.True(Find<TextBox>(x => Named(x, "M_01_02_02")).ReadOnly);
             var cell = Find<TextBox>(x => Named(x, "M_01_01_01"));
@@ -150,33 +80,46 @@ namespace ELVAZO.NetworkClient.Tests.Views
         }
 
         [Fact]
-        public void Image_PlaceholderHelpLoadFromServer_LocalImageShown()
+        public void Image_PlaceholderHelpLoadFromServer_LocalImageScaledByManager()
         {
-            Start("F12 Bild");
-            var box = Find<PictureBox>(x => x.Tag is ScreenImage);
-            Assert.Null(box.Image);
-            Ui(() => box.ContextMenu.MenuItems[0].PerformClick());
-            Find<Label>(x => x.Text.Contains("Speicherort: Netzwerk (Multimedia)" + NL + "Bildgrösse: ?"));
-            Click("OK");
+            ResourceProvider.SetupManager();
+            try
+            {
+                OpenMenu("F12 Bild");
+                var box = Find<PictureBox>(x => x.Tag is ScreenImage);
+                Assert.Null(box.Image);
+                Ui(() => box.ContextMenu.MenuItems[0].PerformClick());
+                Find<Label>(x => x.Text.Contains("Speicherort: Netzwerk (Multimedia)" + NL + "Bildgrösse: ?"));
+                Click("OK");
 
-            // Der Stand-in hat das Bild nicht: die geladene Datei ist leer, die Fläche bleibt leer
-            box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
-            Ui(() => box.ContextMenu.MenuItems[1].PerformClick());
-            box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
-            Assert.Null(box.Image);
-            Assert.Equal(0, new FileInfo(NetworkClientController.DownloadPath("ELVAZO")).Length);
+                // Der Stand-in hat das Bild nicht: die Fläche bleibt leer, keine leere Datei bleibt liegen, nichts wird geöffnet
+                box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
+                Ui(() => box.ContextMenu.MenuItems[1].PerformClick());
+                box = Find<PictureBox>(x => x.Tag is ScreenImage && x != box);
+                Assert.Null(box.Image);
+                Assert.False(File.Exists(NetworkClientController.DownloadPath("ELVAZO")));
+                Assert.Empty(view.Messages);
 
-            // UPI: das andere Bild liegt im lokalen Ordner
-            using (var image = new Bitmap(48, 24)) image.Save(NetworkClientController.DownloadPath("ELVAZO2"));
-            Click("F6 Anderes Bild");
-            Assert.Equal(48, Find<PictureBox>(x => x.Tag is ScreenImage && x.Image != null).Image.Width);
-            End();
+                // UPI: das andere Bild liegt im lokalen Ordner, breiter als das Element; der Sessionmanager skaliert es auf dessen Grösse
+                using (var image = new Bitmap(2000, 40)) image.Save(NetworkClientController.DownloadPath("ELVAZO2"));
+                Click("F6 Anderes Bild");
+                box = Find<PictureBox>(x => x.Tag is ScreenImage && x.Image != null && x.Image.Width < 2000);
+                Assert.NotNull(ResourceMultiSizeImage.Converter);
+                Assert.Equal(box.Width, box.Image.Width);
+                Assert.True(File.Exists(ResourceMultiSizeImage.ImageFilePath(NetworkClientController.DownloadPath("ELVAZO2"), box.Width, box.Height)));
+                End();
+            }
+            finally
+            {
+                ResourceMultiSizeImage.Converter = null;
+                ResourceProvider.DestroyManager();
+            }
         }
 
         [Fact]
         public void Notebook_PagesAsTabs_FieldOfPageSent()
         {
-            Start("Shift+F1 Register");
+            OpenMenu("Shift+F1 Register");
             var tabs = Find<TabControl>(x => x.TabPages.Count == 3);
             Assert.Equal(new[] { "Allgemein", "Adresse", "Notizen" }, Ui(() => tabs.TabPages.Cast<TabPage>().Select(x => x.Text).ToArray()));
             var ort = Find<TextBox>(x => Named(x, "R_ORT"));
@@ -190,7 +133,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void Canvas_MovedElementReportedByCed_SettingsByCes()
         {
-            Start("Shift+F2 Designer");
+            OpenMenu("Shift+F2 Designer");
             var name = Find<Label>(x => Named(x, "KDNAME"));
             Ui(() =>
             {
@@ -211,23 +154,24 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void MultiLine_EditorLinesSent_CharSetOfServer()
         {
-            Start("Shift+F7 Einstellungen");
+            OpenMenu("Shift+F7 Einstellungen");
             Click("F6 Zeichensatz");
             Find<TextBox>(x => Named(x, "ERGEBNIS") && x.Text.StartsWith("Zeichensatz"));
             Click("F3 Zurück");
             Click("Shift+F3 Notiz");
             var editor = Find<ucFieldEditor>(x => Named(x, "NOTIZ"));
             Assert.Equal("Erste Zeile" + NL + "Zweite Zeile", Ui(() => editor.Text));
-            Ui(() => editor.Text = "Eins" + NL + "Zwei\tDrei");
+            // nach dem Zeichensatz des Servers (CS2, Zeichen 32 bis 255): das Eurozeichen nicht
+            Ui(() => editor.Text = "Eins" + NL + "N\u20acX\u00f6M\tDrei");
             Click("Eingabe");
-            Find<ucFieldEditor>(x => Named(x, "NOTIZ") && x != editor && x.Text == "Eins" + NL + "Zwei     Drei");
+            Find<ucFieldEditor>(x => Named(x, "NOTIZ") && x != editor && x.Text == "Eins" + NL + "N*X\u00f6M     Drei");
             End();
         }
 
         [Fact]
         public void Toggle_FieldEnabledByValueOfOther()
         {
-            Start("F9 Erfassung");
+            OpenMenu("F9 Erfassung");
             var firma = Find<TextBox>(x => Named(x, "FIRMA"));
             var art = Find<ComboBox>(x => Named(x, "ART"));
             Assert.False(Ui(() => firma.Enabled));
@@ -239,7 +183,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void FieldFunctions_MenuOfField_DirectEdit()
         {
-            Start("F8 Kunde");
+            OpenMenu("F8 Kunde");
             var number = Find<TextBox>(x => Named(x, "KDNR"));
             Assert.Equal(new[] { "Hilfe zum Feld", "Suchen...", "Nachschlagen", "Direkt bearbeiten" }, Ui(() => number.ContextMenu.MenuItems.Cast<MenuItem>().Select(x => x.Text).ToArray()));
             Ui(() =>
@@ -254,7 +198,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void FieldHelp_AnswerShownWithPolicy()
         {
-            session = Task.Run(() => controller.StartProgram("PGZAGNPOLI-000-DEMO-"));
+            Start("PGZAGNPOLI-000-DEMO-");
             var password = Find<TextBox>(x => Named(x, "PWD_NEU"));
             Ui(() => password.ContextMenu.MenuItems[0].PerformClick());
             var text = Find<Label>(x => x.Text.Contains("Das neue Kennwort für DEMO.")).Text;
@@ -265,7 +209,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
         [Fact]
         public void Statusbar_RefreshTimerReloadsList()
         {
-            Start("F5 Liste");
+            OpenMenu("F5 Liste");
             var statusbar = Find<ucStatusbar>(x => x.ShowContainerTimer && x.ContainerTimer > 50);
             Assert.True(statusbar.DefaultActionIsBold);
             var list = Find<ListView>(x => x.Items.Count == 3);
