@@ -107,7 +107,7 @@ namespace ELVAZO.NetworkClient.Tests.Client
     /// </summary>
     public abstract class StandInSession : IClassFixture<StandInServer>, IDisposable
     {
-        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(60);
+        private static readonly TimeSpan Patience = TimeSpan.FromSeconds(30);
 
         protected readonly string folder = Path.Combine(Path.GetTempPath(), "elvazo-session-" + Guid.NewGuid().ToString("N"));
         protected readonly TestView view = new TestView();
@@ -131,8 +131,8 @@ namespace ELVAZO.NetworkClient.Tests.Client
 
         public void Dispose()
         {
-            // Nach einem Fehler: das Fenster der offenen Sitzung schliessen, die Sitzung endet damit
-            if (session != null && !session.IsCompleted && view.Window != null) view.Window.Uninit();
+            // Nach einem Fehler: den Thread des Fensters beenden (mit einem offenen Dialog), die Sitzung endet damit
+            if (session != null && !session.IsCompleted && view.Window != null && Window?.IsDisposed == false) Ui(Application.ExitThread);
             session?.ContinueWith(x => { }).Wait(Patience);
             NetworkClientController.LoginInformationFile = loginInformationFile;
             NetworkClientController.DownloadFolder = downloadFolder;
