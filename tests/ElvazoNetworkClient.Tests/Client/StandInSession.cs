@@ -183,7 +183,7 @@ namespace ELVAZO.NetworkClient.Tests.Client
             Window.Invoke(action);
         }
 
-        private static IEnumerable<Control> All(Control control)
+        internal static IEnumerable<Control> All(Control control)
         {
             return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(All));
         }

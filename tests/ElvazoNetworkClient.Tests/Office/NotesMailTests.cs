@@ -2,11 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using ELVAZO.NetworkClient.NotesMail;
+using ELVAZO.NetworkClient.Tests.Client;
 using Xunit;
 
 namespace ELVAZO.NetworkClient.Tests.Office
@@ -18,10 +18,7 @@ namespace ELVAZO.NetworkClient.Tests.Office
     {
         private static string Run(bool login, string name, out int dialogs)
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = StandInServer.FreePort();
             HttpListener http = new HttpListener();
             http.Prefixes.Add("http://127.0.0.1:" + port + "/");
             http.Start();

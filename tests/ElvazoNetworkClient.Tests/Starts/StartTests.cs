@@ -141,11 +141,12 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             var config = new ConfigClient { ServerAddress = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, Library = "DEMO", LastUserId = "DEMO" };
             NetworkClientController.SaveLoginInformation(new LoginInformation { Configurations = { config }, LastUsedConfiguration = config });
             var handler = (UnhandledExceptionEventHandler)Delegate.CreateDelegate(typeof(UnhandledExceptionEventHandler), typeof(NetworkClientController).Assembly.EntryPoint.DeclaringType.GetMethod("CurrentDomain_UnhandledException", BindingFlags.NonPublic | BindingFlags.Static));
-            // Anmeldedialog und Meldung bedienen, jedes Fenster in seinem Thread
+            // Anmeldedialog und Meldung bedienen, jedes Fenster in seinem Thread; nach 30 s alle schliessen: der Test schlägt fehl, statt zu warten
+            bool ended = false;
             var user = new Thread(() =>
             {
                 bool loggedIn = false;
-                for (var watch = Stopwatch.StartNew(); message == null && watch.ElapsedMilliseconds < 60000; Thread.Sleep(100))
+                for (var watch = Stopwatch.StartNew(); !ended; Thread.Sleep(100))
                 {
                     try
                     {
@@ -153,11 +154,15 @@ namespace ELVAZO.NetworkClient.Tests.Starts
                         {
                             form.Invoke((Action)(() =>
                             {
-                                if (form is LoginDialog && !loggedIn && form.Visible)
+                                if (watch.ElapsedMilliseconds > 30000)
+                                {
+                                    form.Close();
+                                }
+                                else if (form is LoginDialog && !loggedIn && form.Visible)
                                 {
                                     loggedIn = true;
-                                    Controls(form).OfType<TextBox>().Single(x => x.UseSystemPasswordChar).Text = "DEMO";
-                                    Controls(form).OfType<Button>().Single(x => x.Text == "Anmelden").PerformClick();
+                                    StandInSession.All(form).OfType<TextBox>().Single(x => x.UseSystemPasswordChar).Text = "DEMO";
+                                    StandInSession.All(form).OfType<Button>().Single(x => x.Text == "Anmelden").PerformClick();
                                 }
                                 else if (form.GetType().Name == "MessageBoxForm" && form.Visible)
                                 {
@@ -180,6 +185,7 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             }
             finally
             {
+                ended = true;
                 AppDomain.CurrentDomain.UnhandledException -= handler;
                 Environment.CurrentDirectory = directory;
                 NetworkClientController.LoginInformationFile = loginFile;
@@ -188,11 +194,6 @@ namespace ELVAZO.NetworkClient.Tests.Starts
 
             Assert.StartsWith("In der Verarbeitung ist ein Fehler aufgetreten.", message);
             Assert.Contains("[IndexOutOfRangeException]", message);
-        }
-
-        private static IEnumerable<Control> Controls(Control control)
-        {
-            return new[] { control }.Concat(control.Controls.Cast<Control>().SelectMany(Controls));
         }
 
         [Fact]
