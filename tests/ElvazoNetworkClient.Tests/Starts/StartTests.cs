@@ -136,8 +136,9 @@ namespace ELVAZO.NetworkClient.Tests.Starts
                     stream.ReadByte();
                 }
             });
-            string loginFile = NetworkClientController.LoginInformationFile, directory = Environment.CurrentDirectory, message = null;
+            string loginFile = NetworkClientController.LoginInformationFile, address = ResourceProvider.ManagerAddress, directory = Environment.CurrentDirectory, message = null;
             NetworkClientController.LoginInformationFile = Path.Combine(temp, "LoginInformation.xml");
+            ResourceProvider.ManagerAddress = "net.tcp://127.0.0.1:" + StandInServer.FreePort() + "/ELVAZO/Manager";
             var config = new ConfigClient { ServerAddress = "127.0.0.1", Port = ((IPEndPoint)listener.LocalEndpoint).Port, Library = "DEMO", LastUserId = "DEMO" };
             NetworkClientController.SaveLoginInformation(new LoginInformation { Configurations = { config }, LastUsedConfiguration = config });
             var handler = (UnhandledExceptionEventHandler)Delegate.CreateDelegate(typeof(UnhandledExceptionEventHandler), typeof(NetworkClientController).Assembly.EntryPoint.DeclaringType.GetMethod("CurrentDomain_UnhandledException", BindingFlags.NonPublic | BindingFlags.Static));
@@ -189,6 +190,7 @@ namespace ELVAZO.NetworkClient.Tests.Starts
                 AppDomain.CurrentDomain.UnhandledException -= handler;
                 Environment.CurrentDirectory = directory;
                 NetworkClientController.LoginInformationFile = loginFile;
+                ResourceProvider.ManagerAddress = address;
                 listener.Stop();
             }
 
