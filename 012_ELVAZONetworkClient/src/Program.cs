@@ -199,7 +199,7 @@ namespace ELVAZO.NetworkClient
 
                 using (var webClient = new WebClient())
                 {
-                    webClient.DownloadFile($"http://www.client-updates.example/telnonodotnet/versions/v{updateVersion}/ElvazoNetworkClientNET.msi", filename);
+                    webClient.DownloadFile($"https://www.client-updates.example/telnonodotnet/versions/v{updateVersion}/ElvazoNetworkClientNET.msi", filename);
                 }
 
                 Process.Start(new ProcessStartInfo(filename));
