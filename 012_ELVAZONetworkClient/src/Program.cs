@@ -193,6 +193,7 @@ namespace ELVAZO.NetworkClient
                 thread.Start(updateVersion);
                 progressBarShown.WaitOne();
                 var filename = Path.Combine(Environment.GetEnvironmentVariable("temp"), "ELVAZO", "ElvazoNetworkClientNET.msi");
+                Directory.CreateDirectory(Path.GetDirectoryName(filename));
                 if (File.Exists(filename))
                 {
                     File.Delete(filename); }
