@@ -23,7 +23,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
             string stringLine;
             string COLUMN = null;
 
-            _writer.WriteLine( "<?xml version=\"1.0\" encoding=\"ISO-8859-1\"?>" );
+            _writer.WriteLine( "<?xml version=\"1.0\" encoding=\"windows-1252\"?>" );
 
             _writer.WriteLine( "<!DOCTYPE " + this.rootName + " [" );
 

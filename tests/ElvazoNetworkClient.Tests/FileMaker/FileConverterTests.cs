@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using ELVAZO.NetworkClient.FileMaker;
 using Xunit;
 
@@ -78,6 +79,16 @@ namespace ELVAZO.NetworkClient.Tests.FileMaker
             Assert.Contains("<!DOCTYPE PGM1 [", xml);
             Assert.Contains("<LAYOUT>@A</LAYOUT>", xml);
             Assert.Contains("<RECORD>\n<COLUMN01>A&amp;&lt;&gt;</COLUMN01>\n</RECORD>\n</PGM1>", xml);
+        }
+
+        [Fact]
+        public void XmlDeclarationMatchesItsBytes()
+        {
+            // Euro und typografische Anführungszeichen: ein Parser, der der Deklaration folgt, liest dieselben Zeichen
+            string xml = Run("xml", "@A", false, Head, "PCD\t„5 €“");
+            var doc = new XmlDocument();
+            doc.Load(new MemoryStream(Encoding.GetEncoding(1252).GetBytes(xml)));
+            Assert.Equal("„5 €“", doc.SelectSingleNode("/PGM1/RECORD/COLUMN01").InnerText);
         }
 
         [Fact]
