@@ -61,7 +61,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
 			}
 			_sqlFieldName = _sqlFieldName.Substring(0, _sqlFieldName.Length - 3);
 			sColumnTypes = sColumnTypes.Substring(0, sColumnTypes.Length - 3);
-			_app.RunSQL(string.Format("CREATE TABLE " + _tableName + " (" + sColumnTypes + ")"));
+			_app.RunSQL("CREATE TABLE " + _tableName + " (" + sColumnTypes + ")");
 		}
 		public void WriteRecord(Int32 recnum, List<string> lstRowData)
 		{
@@ -71,7 +71,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
 				values += "\"" + lstRowData[i].Replace("\"", "") + "\" , ";
 			}
 			values = values.Substring(0,values.Length-3);
-			_app.RunSQL(string.Format("INSERT INTO " + _tableName + " ( " + _sqlFieldName + " ) VALUES ( " + values + " ) "));
+			_app.RunSQL("INSERT INTO " + _tableName + " ( " + _sqlFieldName + " ) VALUES ( " + values + " ) ");
         }
 		
 
