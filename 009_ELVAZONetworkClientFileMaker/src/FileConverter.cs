@@ -29,7 +29,7 @@ namespace ELVAZO.NetworkClient.FileMaker
 				{
 					List<string> recordColumns = new List<string>();
 					iRec++;//Satznummer erhöhen
-					string sData = sRow.Substring(4).Replace(cFieldSep, ' ');// die ersten 4 Zeichen im Satz und alle Tabs überspringen
+					string sData = sRow.Substring(Math.Min(4, sRow.Length)).Replace(cFieldSep, ' ');// die ersten 4 Zeichen im Satz und alle Tabs überspringen
 					for (Int32 pos = 0; pos < lstHeader.Count; pos++)
 					{
 						Int32 len = lstHeader[pos].Len;
@@ -72,7 +72,7 @@ namespace ELVAZO.NetworkClient.FileMaker
 				Int32 iRec = 0;
 				while ((sRow = swSourceFile.ReadLine()) != null)
 				{
-					List<string> recordColumns = sRow.Substring(4).Split(cFieldSep).ToList();//die ersten 4 Zeichen im Satz entfernen und am Tab trennen
+					List<string> recordColumns = sRow.Substring(Math.Min(4, sRow.Length)).Split(cFieldSep).ToList();//die ersten 4 Zeichen im Satz entfernen und am Tab trennen
 					Int32 diff = lstHeader.Count - recordColumns.Count;
 					if (diff > 0)
 					{
