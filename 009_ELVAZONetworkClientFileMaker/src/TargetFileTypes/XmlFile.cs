@@ -87,7 +87,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
 
             _writer.WriteLine( "<" + this.rootName + ">" );
 
-            _writer.WriteLine( "<LAYOUT>" + this.layout + "</LAYOUT>" );
+            _writer.WriteLine( "<LAYOUT>" + System.Security.SecurityElement.Escape( this.layout ) + "</LAYOUT>" );
 
             _writer.WriteLine( "<HEADER>" );
             for ( int index = 0; index < lstColumnNames.Count; index++ )
