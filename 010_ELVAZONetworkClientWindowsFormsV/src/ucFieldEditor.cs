@@ -210,15 +210,17 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         public string GetLines()
         {
-            TextBox tb = new TextBox();
-            tb.Multiline = true;
-            tb.Width = tbTextbox.Width;
-            tb.Height = tbTextbox.Height;
-            tb.Font = tbTextbox.Font;
-            tb.ScrollBars = ScrollBars.Vertical;
-            tb.Text = tbTextbox.Text;
-            SendMessage(tb.Handle, EM_FMTLINES, 1, 0);
-            return tb.Text.Replace("\r", "").Replace("\n", "\r\n");
+            using (TextBox tb = new TextBox())
+            {
+                tb.Multiline = true;
+                tb.Width = tbTextbox.Width;
+                tb.Height = tbTextbox.Height;
+                tb.Font = tbTextbox.Font;
+                tb.ScrollBars = ScrollBars.Vertical;
+                tb.Text = tbTextbox.Text;
+                SendMessage(tb.Handle, EM_FMTLINES, 1, 0);
+                return tb.Text.Replace("\r", "").Replace("\n", "\r\n");
+            }
         }
 
         public void SetLinesVisible(int visibleLineCount)
@@ -306,7 +308,10 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
                         sb.Remove(i, 1);
                         sb.Insert(i, new string(' ', numCharsToAdd));
                         i += numCharsToAdd - 1;
-                        selectionStart += numCharsToAdd - 1;
+                        if (i - numCharsToAdd + 1 < selectionStart)
+                        {
+                            selectionStart += numCharsToAdd - 1;
+                        }
                     }
                     else if (curchar == '\n')
                     {
@@ -429,7 +434,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         public void Delete()
         {
-            RaiseKeyEvent(this, new KeyEventArgs(Keys.Delete));
+            tbTextbox.SelectedText = "";
         }
 
         public void SelectAll()
@@ -563,11 +568,11 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             get { return sbStatus.WordWrapButtonEnabled; }
             set
             {
-                sbStatus.WordWrapButtonEnabled = value;
                 if (!value)
                 {
                     WordWrapEnabled = false;
                 }
+                sbStatus.WordWrapButtonEnabled = value;
             }
         }
 
@@ -711,7 +716,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
                 {
                     int selectionEnd = tbTextbox.SelectionStart + tbTextbox.SelectionLength;
                     int wordStart = tbTextbox.Text.Substring(0, tbTextbox.SelectionStart - 1).LastIndexOf(" ") + 1;
-                    wordStart = Math.Max(tbTextbox.Text.Substring(0, tbTextbox.SelectionStart - 1).LastIndexOf("\n") - 1, wordStart);
+                    wordStart = Math.Max(tbTextbox.Text.Substring(0, tbTextbox.SelectionStart - 1).LastIndexOf("\n") + 1, wordStart);
                     if (wordStart == -1)
                     {
                         wordStart = 0;
@@ -849,7 +854,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void sbStatus_HelplineShiftLeft(object sender, EventArgs e)
         {
-            if (HelpLinePosition - 1 >= 0)
+            if (HelpLinePosition - 1 >= 1)
             {
                 HelpLinePosition -= 1;
                 SetControlPositions();

@@ -161,6 +161,12 @@ namespace ELVAZO.NetworkClient.Tests.Views
             Click("Shift+F3 Notiz");
             var editor = Find<ucFieldEditor>(x => Named(x, "NOTIZ"));
             Assert.Equal("Erste Zeile" + NL + "Zweite Zeile", Ui(() => editor.Text));
+            // Löschen der Auswahl; ohne den Knopf für den Umbruch kein Umbruch
+            Ui(() => { editor.SelectAll(); editor.Delete(); });
+            Assert.Equal("", Ui(() => editor.Text));
+            Assert.True(Ui(() => editor.WordWrapEnabled));
+            Ui(() => editor.WordWrapButtonEnabled = false);
+            Assert.False(Ui(() => editor.WordWrapEnabled));
             // nach dem Zeichensatz des Servers (CS2, Zeichen 32 bis 255): das Eurozeichen nicht
             Ui(() => editor.Text = "Eins" + NL + "N\u20acX\u00f6M\tDrei");
             Click("Eingabe");
