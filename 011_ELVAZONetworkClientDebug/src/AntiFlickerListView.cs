@@ -10,8 +10,8 @@ namespace ELVAZO.NetworkClient.Debug
     /// </summary>
     internal class AntiFlickerListView : ListView
     {
-        private const int TVM_SETEXTENDEDSTYLE = 0x1100 + 44;
-        private const int TVS_EX_DOUBLEBUFFER = 0x0004;
+        private const int LVM_SETEXTENDEDLISTVIEWSTYLE = 0x1000 + 54;
+        private const int LVS_EX_DOUBLEBUFFER = 0x00010000;
 
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessage(IntPtr hWnd, Int32 msg, IntPtr wp, IntPtr lp);
@@ -33,9 +33,9 @@ namespace ELVAZO.NetworkClient.Debug
             base.OnHandleCreated(e);
             int style = 0;
             if (this.DoubleBuffered)
-                style |= TVS_EX_DOUBLEBUFFER;
+                style |= LVS_EX_DOUBLEBUFFER;
             if (style != 0)
-                SendMessage(this.Handle, TVM_SETEXTENDEDSTYLE, (IntPtr)TVS_EX_DOUBLEBUFFER, (IntPtr)style);
+                SendMessage(this.Handle, LVM_SETEXTENDEDLISTVIEWSTYLE, (IntPtr)LVS_EX_DOUBLEBUFFER, (IntPtr)style);
         }
     }
 }

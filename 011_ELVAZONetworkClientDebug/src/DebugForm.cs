@@ -76,6 +76,7 @@ namespace ELVAZO.NetworkClient.Debug
                         if (!session.StillActive)
                         {
                             activeSessions.Remove(activeSessions[i]);
+                            i--;
                         }
                     }
                 }
@@ -163,7 +164,10 @@ namespace ELVAZO.NetworkClient.Debug
 
                         PerformanceSession performanceSession = CalculatePerformanceData(newSession);
 
-                        performanceSessions.Add(performanceSession);
+                        if (performanceSession != null)
+                        {
+                            performanceSessions.Add(performanceSession);
+                        }
                     }
                 }
 
@@ -180,6 +184,10 @@ namespace ELVAZO.NetworkClient.Debug
                 ElvazoSession newSession = new ElvazoSession(ucSession.ElvazoSession.File);
 
                 PerformanceSession session = CalculatePerformanceData(newSession);
+                if (session == null)
+                {
+                    return;
+                }
 
                 Console.WriteLine("All Uncalculated Time {0}", session.Duration - session.StartupTime - TimeSpan.FromMilliseconds(session.Screens.Sum(y => y.Entries.Sum(x => x.Time.TotalMilliseconds))));
 
@@ -453,7 +461,7 @@ namespace ELVAZO.NetworkClient.Debug
 
             foreach (KeyEntry keyEntry in entries)
             {
-                if (keyEntry.Text == "START")
+                if (keyEntry.Text.StartsWith("START "))
                 {
                     if (keyEntry.Text.Substring(6) != "SESSION")
                     {

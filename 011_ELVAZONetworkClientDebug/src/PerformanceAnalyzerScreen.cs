@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -33,13 +34,13 @@ namespace ELVAZO.NetworkClient.Debug
                                  "Benutzer Eingabezeit:" + Environment.NewLine;
             var sum = (screen.TimestampEnd - screen.TimestampStart) - TimeSpan.FromMilliseconds(screen.Entries.Sum(x => x.Time.TotalMilliseconds));
             labelZahlen.Text = Environment.NewLine + Environment.NewLine +
-                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.SendingTime) ? y.Time.TotalMilliseconds : 0)).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine +
-                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ServerAnswerTime) ? y.Time.TotalMilliseconds : 0)).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine +
-                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ReceivingAndCalculatingTime) ? y.Time.TotalMilliseconds : 0)).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine +
-                     (TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.InternalCalculationTime) ? y.Time.TotalMilliseconds : 0)) + sum).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine +
-                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ScreenBuildingTime) ? y.Time.TotalMilliseconds : 0)).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine + Environment.NewLine +
-                     (screen.TimestampEnd - screen.TimestampStart - TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0))).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine +
-                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0)).ToString(@"s\.fff") + " Sekunden" + Environment.NewLine;
+                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.SendingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ServerAnswerTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ReceivingAndCalculatingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     (TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.InternalCalculationTime) ? y.Time.TotalMilliseconds : 0)) + sum).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ScreenBuildingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine + Environment.NewLine +
+                     (screen.TimestampEnd - screen.TimestampStart - TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0))).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine;
         }
         /// <summary>
         /// Clean up any resources being used.

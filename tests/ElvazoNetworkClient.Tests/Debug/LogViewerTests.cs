@@ -234,5 +234,25 @@ namespace ELVAZO.NetworkClient.Tests.Debug
                 repository.ResetConfiguration();
             }
         }
+
+        [Fact]
+        public void PerformanceOnlyOfClientSessions_InputOfMinutesInSeconds()
+        {
+            string manager = Log(1, int.MaxValue, true, "10 1 KEY Program - START MANAGER", "90 1 KEY Program - END");
+            string client = Log(2, int.MaxValue, true, "10 1 KEY Program - START SESSION", "20 1 KEY View - TIME USER_START", "75020 1 KEY View - TIME USER_END", "75030 1 KEY Program - END");
+            using (var form = new DebugForm())
+            {
+                Assert.Null(Call(form, "CalculatePerformanceData", new ElvazoSession(manager)));
+                // die Übersicht über alle Logs, auch das des Managers
+                form.Show();
+                Call(form, "performanceAnalyseToolStripMenuItem_Click", form, EventArgs.Empty);
+
+                var performance = (PerformanceSession)Call(form, "CalculatePerformanceData", new ElvazoSession(client));
+                using (var screen = new PerformanceAnalyzerScreen { Screen = Assert.Single(performance.Screens) })
+                {
+                    Assert.Contains(screen.Controls.Cast<Control>(), x => x.Text.EndsWith("Sekunden" + Environment.NewLine + "75.000 Sekunden" + Environment.NewLine));
+                }
+            }
+        }
     }
 }
