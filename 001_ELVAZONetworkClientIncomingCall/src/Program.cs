@@ -15,7 +15,7 @@ namespace ELVAZO.NetworkClient.IncomingCall {
             string cmd = Environment.CommandLine;
             int indexExe = cmd.IndexOf(System.AppDomain.CurrentDomain.FriendlyName);
             if (indexExe > 0){
-                cmd = cmd.Substring(indexExe + System.AppDomain.CurrentDomain.FriendlyName.Length + 2);
+                cmd = cmd.Substring(indexExe + System.AppDomain.CurrentDomain.FriendlyName.Length).TrimStart('"');
             }
 
             string telephoneNumber = "";

@@ -212,19 +212,26 @@ namespace ELVAZO.NetworkClient.Tests.Starts
             Assert.False(update.HasExited);
         }
 
-        [Fact]
-        public void IncomingCall_ValidNumber_WritesTheProgramLine()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void IncomingCall_ValidNumber_WritesTheProgramLine(bool pathWithoutSpace)
         {
+            // mono setzt den Programmpfad in der Befehlszeile nur bei einem Leerzeichen in Anführungszeichen
+            string exe = "IncomingCall.exe";
+            if (pathWithoutSpace) File.Copy(Path.Combine(Bin, exe), exe = Path.Combine(temp, exe));
             // das anschließende Öffnen der Datei scheitert unter mono 6.8 (Process.Start ruft xdg-open nie auf)
-            Assert.True(Start("IncomingCall.exe", "044 123 45 67").WaitForExit(30000));
+            Assert.True(Start(exe, "044 123 45 67").WaitForExit(30000));
             Assert.Equal(CallIn, File.ReadAllText(Path.Combine(temp, "call-in.elvazoPgm")));
         }
 
-        [Fact]
-        public void IncomingCall_FiveDigits_ShowsTheWarning()
+        [Theory]
+        [InlineData("123 45")]
+        [InlineData("")]
+        public void IncomingCall_FiveDigitsOrNone_ShowsTheWarning(string number)
         {
             List<IntPtr> windows = X11.Windows("ELVAZO Network Client");
-            Process call = Start("IncomingCall.exe", "123 45");
+            Process call = Start("IncomingCall.exe", number);
 
             Assert.True(WaitFor(() => X11.Windows("ELVAZO Network Client").Except(windows).Any()));
             Assert.False(call.HasExited);
