@@ -199,6 +199,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     }
                     catch (Exception ex)
                     {
+                        if (tcpSocket != null) tcpSocket.Close();
                         throw new LoginFailedException("Fehler beim Verbindungsaufbau", ex);
                     }
 
@@ -354,7 +355,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                                 serverAnswers = DoServerAction(sessionData, serverAction);
                                 logger.DebugFormat("Es wurden {0} Zeile(n) Antwortdaten generiert, diese werden nun gesendet...", serverAnswers.Count);
                             }
-                            catch (Exception ex)
+                            // die Benachrichtigung des Watchdogs (ThreadAbortException) geht an ihren eigenen catch weiter unten
+                            catch (Exception ex) when (!(ex is ThreadAbortException))
                             {
                                 logger.DebugFormat("Unerwartetes Verhalten auf der Clientseite.");
                                 throw new NetworkClientException("Unerwartetes Verhalten auf der Clientseite.", ex);
@@ -380,7 +382,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                                                 binaryServerAnswer.BinaryStream.CopyTo(networkStream);
                                                 binaryServerAnswer.BinaryStream.Close();
                                             };
-                                        ThreadPool.QueueUserWorkItem(workItem);
+                                        // im DUCP-Thread: die folgenden Antworten kommen erst nach der Datei, ein Fehler beendet die Sitzung
+                                        workItem(null);
                                     }
                                 }
                             }
@@ -437,6 +440,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
 
                 if (networkStream != null) networkStream.Close();
                 networkStream = null;
+                // eine abgebrochene binäre Antwort lässt ihre Zieldatei nicht offen
+                if (byteStream != null) byteStream.Close();
             }
         }
 
@@ -1096,8 +1101,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             {
                                 logger.DebugFormat("Der Watchdog hat einen Verbindungsunterbruch festgestellt, der DUCP Thread wird benachrichtigt.");
                                 ducpThread.Abort(new WatchDogNotifyObject());
+                                return;
                             }
-                            return;
+                            continue;
                         }
                         watchDogErrorCount = 0;
                     }

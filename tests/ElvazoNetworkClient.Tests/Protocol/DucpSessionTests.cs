@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -105,6 +106,76 @@ namespace ELVAZO.NetworkClient.Tests.Protocol
             Assert.Equal(new[] { "DTA\tKUNDE\t4712\t", "DTA\tORT\tBern\t", "FKT\t0000\t" }, answer);
             Assert.True(session.Terminating);
             Assert.Equal("UBIDX1", session.TerminatingUBIDX);
+        }
+
+        /// <summary>
+        /// Startet die Sitzung des Clients in einem eigenen Thread und gibt die Verbindung des Servers nach dem Login zurück
+        /// </summary>
+        private static TcpClient Connect(Adapter adapter, Action<Exception> failed, out Thread client, params string[] lines)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            SessionData session = NewSession(((IPEndPoint)listener.LocalEndpoint).Port);
+            adapter.LoggedOn += (s, e) => { };
+            client = new Thread(() => { try { adapter.RunTerminalServerSession(session); } catch (Exception ex) { failed(ex); } });
+            client.Start();
+            TcpClient server = listener.AcceptTcpClient();
+            listener.Stop();
+            server.ReceiveTimeout = 10000;
+            ReadLine(server.GetStream());
+            Send(server.GetStream(), new[] { "OK\t1.0.0\tDB01\t20240115-7\tELVLIB    \tBH\tTestsystem\t2024-01-15-08.30.00\t123456\t4.20" }.Concat(lines));
+            return server;
+        }
+
+        [Fact]
+        public void Session_UploadThenNextRequest_AnswerFollowsTheFile()
+        {
+            var adapter = new Adapter();
+            byte[] file = Enumerable.Repeat((byte)'A', 4 << 20).ToArray(), received = new byte[file.Length];
+            adapter.BinaryFileRequested += (s, e) => e.BinaryStream = new MemoryStream(file);
+            Exception clientError = null;
+            string size, next;
+            using (TcpClient server = Connect(adapter, ex => clientError = ex, out Thread client, "PCU\tdatei.txt", "CS1"))
+            {
+                NetworkStream stream = server.GetStream();
+                size = ReadLine(stream);
+                for (int read = 0, n; read < received.Length; read += n)
+                    if ((n = stream.Read(received, read, received.Length - read)) == 0) throw new IOException("Verbindung geschlossen");
+                next = ReadLine(stream);
+                Send(stream, new[] { "END\tUBIDX1" });
+                Assert.True(client.Join(10000));
+            }
+
+            Assert.Null(clientError);
+            Assert.Equal(file.Length + "\t", size);
+            Assert.True(received.All(x => x == 'A'), "Die Datei kommt nicht unvermischt");
+            Assert.StartsWith(" !\"#$%", next);
+        }
+
+        [Fact]
+        public void Session_ServerGoneWhileScreenShown_WatchdogEndsTheSession()
+        {
+            var adapter = new Adapter();
+            string message = null;
+            adapter.RequestScreenEvent += (s, e) =>
+            {
+                if (e.SessionData.Message != null)
+                {
+                    message = e.SessionData.Message.Text;
+                    return;
+                }
+                // der Benutzer lässt die Maske stehen: nach zehn Prüfungen im Sekundentakt bricht der Überwachungsjob ab
+                Thread.Sleep(20000);
+                e.Action = new EnterAction();
+            };
+            Exception clientError = null;
+            Thread client;
+            using (Connect(adapter, ex => clientError = ex, out client, Screen.Concat(new[] { "GET" }).ToArray()))
+                Thread.Sleep(1000);
+
+            Assert.True(client.Join(30000));
+            Assert.Null(clientError);
+            Assert.StartsWith("Der Überwachungsjob hat festgestellt", message);
         }
     }
 }
