@@ -1188,17 +1188,17 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     }
                     else
                     {
-                        if (index < 0 || index >= currentScreenRecord.Cells.Count)
+                        if (index < 0 || index > currentScreenRecord.Cells.Count)
                             throw new RemoteProcessException("Spalte ist kleiner 0 oder die grössmögliche Anzahl der Spalten im RCO Request");
 
-                        currentScreenRecord.Cells[index].Effect = cellEffect;
+                        currentScreenRecord.Cells[index - 1].Effect = cellEffect;
                     }
                     break;
 
 
 
                 case "BOX":
-                    if (wkarrayCount < 2)
+                    if (wkarrayCount < 3)
                         throw new RemoteProcessException("Zu wenig Elemente in BOX");
 
                     if (sessionData.LoginProgram == "PGZAGNMENU" && wkarray[2] == "E" && wkarray[1].Contains("PGZAGNMENU"))
@@ -1747,7 +1747,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 }
 
                 ScreenStructure lastScreen = sessionData.Screens.LastOrDefault();
-                if (lastScreen != null)
+                if (lastScreen != null && lastScreen.MaskPresentationConfig != null)
                 {
 
                     ret.AddRange(ComposeSettings(

@@ -123,7 +123,7 @@ namespace ELVAZO.NetworkClient.Tests.Client
             Click("F5 Liste");
 
             var list = Find<ListView>(x => x.Items.Count == 3 && x.Items[2].SubItems[1].Text == "Erika");
-            // die Farbe der Spalte Umsatz (COL G) als Hintergrund, invers in Zelle 3 des ersten Satzes (RCO I)
+            // die Farbe der Spalte Umsatz (COL G) als Hintergrund, invers in der Spalte Umsatz des ersten Satzes (RCO 4 I)
             Assert.Equal(Color.FromArgb(224, 255, 224), list.Items[1].SubItems[3].BackColor);
             Assert.Equal(Color.FromArgb(224, 255, 224), list.Items[0].SubItems[3].ForeColor);
             Assert.True(int.Parse(Find<Label>(x => x.Text.StartsWith("Seite 1 von 2")).Text.Split(' ')[4]) > 1);

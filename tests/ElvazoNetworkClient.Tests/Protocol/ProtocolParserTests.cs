@@ -92,6 +92,16 @@ namespace ELVAZO.NetworkClient.Tests.Protocol
         }
 
         [Fact]
+        public void ComposeSettings_ScreenWithoutOwnSetting_SendsTheChangedGlobalOne()
+        {
+            SessionData session = DucpSessionTests.NewSession(0);
+            Parse(session, new[] { "FEA\t1" }.Concat(DucpSessionTests.Screen));
+            session.ConfigClient.PresentationConfig.SetModified("FontSizeDelta", "2");
+
+            Assert.Equal(new[] { "CCS\t\t\t\tFontSizeDelta\t2\t\r" }, ProtocolParser.ComposeSettings(session).Select(ProtocolParser.ComposeAnswer));
+        }
+
+        [Fact]
         public void ParseField_UnknownReference_ThrowsInvalidScreenFile()
         {
             Assert.Throws<InvalidScreenFileException>(() => Parse(new SessionData(), new[]
