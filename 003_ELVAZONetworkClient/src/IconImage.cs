@@ -46,7 +46,7 @@ namespace ELVAZO.NetworkClient
             if (this.BitCount == 0)
             {
                 int imageSize = 0;
-                int hdrSize = (ushort)this.BytesInRes - Marshal.SizeOf(typeof(NativeMethods.BITMAPINFOHEADER));
+                int hdrSize = this.BytesInRes - Marshal.SizeOf(typeof(NativeMethods.BITMAPINFOHEADER));
 
                 // Mask rows are padded to 32 bits. For a 32x32 entry that is 4 bytes per row, 128
                 // bytes in all. Width and Height here come from the directory bytes, because no

@@ -225,6 +225,8 @@ namespace ELVAZO.NetworkClient
             NativeMethods.BITMAP bitmapData;
             if (0 == NativeMethods.GetObjectA(info.hbmColor, Marshal.SizeOf(typeof(NativeMethods.BITMAP)), out bitmapData))
             {
+                NativeMethods.DeleteObject(info.hbmColor);
+                NativeMethods.DeleteObject(info.hbmMask);
                 return null;
             }
 
@@ -247,15 +249,20 @@ namespace ELVAZO.NetworkClient
             // We have alpha! Get our alpha bitmap
             Bitmap rawBitmapWithAlpha = System.Drawing.Image.FromHbitmap(info.hbmColor);
             // Image.FromHbitmap does not carry the alpha channel over. The locked raw pixels are
-            // therefore wrapped again below as Format32bppArgb to get the per-pixel alpha back.
+            // therefore wrapped again below as Format32bppArgb to get the per-pixel alpha back, and
+            // copied into a bitmap of its own, because the raw bitmap is released afterwards.
             System.Drawing.Imaging.BitmapData bitmapBitmapData = rawBitmapWithAlpha.LockBits(new Rectangle(0, 0, rawBitmapWithAlpha.Width, rawBitmapWithAlpha.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, rawBitmapWithAlpha.PixelFormat);
 
             Bitmap bitmapFinal = null;
 
             try
             {
-                bitmapFinal = new Bitmap(bitmapBitmapData.Width, bitmapBitmapData.Height, bitmapBitmapData.Stride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, bitmapBitmapData.Scan0);
+                using (Bitmap wrapped = new Bitmap(bitmapBitmapData.Width, bitmapBitmapData.Height, bitmapBitmapData.Stride, System.Drawing.Imaging.PixelFormat.Format32bppArgb, bitmapBitmapData.Scan0))
+                {
+                    bitmapFinal = new Bitmap(wrapped);
+                }
                 rawBitmapWithAlpha.UnlockBits(bitmapBitmapData);
+                rawBitmapWithAlpha.Dispose();
 
                 int deleteRetVal1 = NativeMethods.DeleteObject(info.hbmColor);
                 int deleteRetVal2 = NativeMethods.DeleteObject(info.hbmMask);
@@ -360,7 +367,9 @@ namespace ELVAZO.NetworkClient
                     // icon content
                     byte[] icoData = new byte[entry.BytesInRes];
                     icon.Position = entry.ImageOffset;
-                    icon.Read(icoData, 0, entry.BytesInRes);
+                    // Read may return less than asked; a truncated entry fails instead of building a corrupt image
+                    for (int read = 0, n; read < icoData.Length; read += n)
+                        if ((n = icon.Read(icoData, read, icoData.Length - read)) == 0) throw new EndOfStreamException();
                     writer.Write(icoData);
 
                     writer.Flush();
@@ -400,7 +409,8 @@ namespace ELVAZO.NetworkClient
         {
             if (disposing)
             {
-                // get rid of managed resources
+                // get rid of managed resources: the built icons and resized handles belong to the set
+                this.Icons.ForEach(x => x.Dispose());
                 this.Icons.Clear();
                 // Only the stream supplied to the constructor is owned here. After Dispose the
                 // list is empty, so size lookups return null.

@@ -114,10 +114,14 @@ namespace ELVAZO.NetworkClient
         {
             this.Dispose(true);
 
-            // FileShare.Read lets other readers open the file while it is being read.
+            // FileShare.Read lets other readers open the file while it is being read. GDI+ reads the
+            // image's stream for as long as the image lives, so it gets a copy in memory, not the file.
             using (Stream s = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                this.Image = Image.FromStream(s);
+                MemoryStream copy = new MemoryStream();
+                s.CopyTo(copy);
+                copy.Position = 0;
+                this.Image = Image.FromStream(copy);
             }
         }
         #region Dispose
