@@ -1048,6 +1048,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
                 rect = new Rectangle(new Point(CBtStart, CBtv), new Size(tWidth, tHeight));
                 TextRenderer.DrawText(gfx, defaultAction, defaultActionFont, rect, fgColor, TextFormatFlags.NoPrefix);
+                dest.Dispose();
 
                 if (defaultActionIcon != null)
                 {
@@ -1108,6 +1109,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             SelectColorStyle();
             Invalidate();
         }
@@ -1524,7 +1526,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         protected override void OnHandleDestroyed(EventArgs e)
         {
-            if (rollingTimer != null)
+            // the timer survives a recreated handle (RecreateHandle), so messages keep scrolling in
+            if (rollingTimer != null && !RecreatingHandle)
             {
                 rollingTimer.Tick -= new EventHandler(rollingTimer_Tick);
                 rollingTimer.Dispose();
