@@ -69,7 +69,7 @@ namespace ELVAZO.NetworkClient.NotesMail
                     {
                         // Only probes whether the server accepts the current credentials; the file
                         // itself is fetched by DownloadFile below.
-                        wcDownload.OpenRead(Dokument);
+                        wcDownload.OpenRead(Dokument).Close();
                     }
                     catch (Exception exp)
                     {

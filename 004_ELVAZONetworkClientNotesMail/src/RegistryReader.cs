@@ -37,6 +37,10 @@ namespace ELVAZO.NetworkClient.NotesMail
                 MessageBox.Show(null, "Lotus Notes ist nicht installiert", "Lotus Notes", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 return "";
             }
+            finally
+            {
+                if (oKey != null) oKey.Close();
+            }
 
             return Dummy;
         }
