@@ -105,7 +105,7 @@ namespace ELVAZO.NetworkClient.Model
             {
                 return img;
             }
-            if (Exists)
+            if (Exists && OriginalImage != null)
             {
                 if(originalWidth <= width && originalHeight <= height){ 
                     return originalImage.Image;
@@ -145,8 +145,9 @@ namespace ELVAZO.NetworkClient.Model
             if (cachedFile.Exists && cachedFile.Timestamp == Timestamp)
             {
                 using (Stream s = cachedFile.GetStream())
+                using (Image cached = Image.FromStream(s))
                 {
-                    convertedImages.Add(new Size(width, height), Image.FromStream(s));
+                    convertedImages.Add(new Size(width, height), new Bitmap(cached));
                 }
                 logger.DebugFormat("Image from cache '{0}'", Name);
                 return;
@@ -158,8 +159,9 @@ namespace ELVAZO.NetworkClient.Model
                 Converter.ConvertIcon(FullPath, cachedFile.FullPath, Timestamp, width, height, originalWidth, originalHeight);
                 cachedFile.LoadInfo();
                 using (Stream s = cachedFile.GetStream())
+                using (Image cached = Image.FromStream(s))
                 {
-                    convertedImages.Add(new Size(width, height), Image.FromStream(s));
+                    convertedImages.Add(new Size(width, height), new Bitmap(cached));
                 }
             }
             else
@@ -234,6 +236,7 @@ namespace ELVAZO.NetworkClient.Model
                     if (originalImage != null)
                     {
                         originalImage.Dispose();
+                        originalImage = null;
                     }
                     
                     UniversalImage img;

@@ -117,6 +117,23 @@ namespace ELVAZO.NetworkClient.Tests.Views
         }
 
         [Fact]
+        public void ImageResource_SmallerThanElementBeforeLoad_GoneAfterReloadWithoutFile()
+        {
+            string name = "KLEIN" + Guid.NewGuid().ToString("N");
+            Directory.CreateDirectory(NetworkClientController.DownloadFolder);
+            using (var image = new Bitmap(20, 10)) image.Save(NetworkClientController.DownloadPath(name));
+            var resource = ResourceMultiSizeImage.GetResoure(name, NetworkClientController.DownloadFolder);
+            resource.LoadInfo();
+            // kleiner als die Fläche: das Original, auch wenn es noch nicht geladen war
+            Assert.Equal(20, resource.GetImage(40, 40).Width);
+
+            // der Server hat das Bild nicht mehr: die Datei wird gelöscht und das Bild neu geladen
+            resource.UpdateCache(null);
+            Assert.False(File.Exists(NetworkClientController.DownloadPath(name)));
+            Assert.Null(resource.OriginalImage);
+        }
+
+        [Fact]
         public void Notebook_PagesAsTabs_FieldOfPageSent()
         {
             OpenMenu("Shift+F1 Register");
