@@ -134,6 +134,9 @@ namespace ELVAZO.NetworkClient.Model
                 case FieldAttachmentBehaviour.UntenOhneTextwechselUeberschrift:
                     x = '#';
                     break;
+                case FieldAttachmentBehaviour.WindowSized:
+                    x = position.ScreenAnchor == ScreenAnchor.Right ? '%' : position.ScreenAnchor == ScreenAnchor.Bottom ? '#' : (char)(position.Column + 65);
+                    break;
                 default:
                     x = (char)(position.Column + 65);
                     break;

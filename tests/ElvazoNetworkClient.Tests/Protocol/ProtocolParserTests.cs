@@ -92,6 +92,14 @@ namespace ELVAZO.NetworkClient.Tests.Protocol
         }
 
         [Fact]
+        public void ResolvePosition_LoneAnchorSymbol_Kept()
+        {
+            Assert.Equal("%", ProtocolParser.ResolvePosition("%", new ScreenStructure()));
+            Assert.Equal("#", ProtocolParser.ResolvePosition("#", new ScreenStructure()));
+            Assert.Equal("C4", ProtocolParser.ResolvePosition("C4", new ScreenStructure()));
+        }
+
+        [Fact]
         public void ParseField_UnknownReference_ThrowsInvalidScreenFile()
         {
             Assert.Throws<InvalidScreenFileException>(() => Parse(new SessionData(), new[]
