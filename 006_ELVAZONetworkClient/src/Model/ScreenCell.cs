@@ -15,6 +15,7 @@ namespace ELVAZO.NetworkClient.Model
 
         public ScreenCell()
         {
+            Content = new List<string>();
         }
 
         public ScreenCell(params string[] content)

@@ -29,7 +29,7 @@ namespace ELVAZO.NetworkClient.Model
         {
             get
             {
-                if (CustomIcon.Exists)
+                if (CustomIcon != null && CustomIcon.Exists)
                     return CustomIcon;
                 return base.Icon;
             }
