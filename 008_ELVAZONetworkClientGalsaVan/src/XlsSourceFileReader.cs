@@ -47,7 +47,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                                 string[] positionNames = null;
                                 while (reader.Read ())
                                 {
-                                    if (currentHeader.RecordType == ElvazoPlusLayoutRecordType.Header && reader.GetString (0).Equals ("P"))
+                                    if (currentHeader.RecordType == ElvazoPlusLayoutRecordType.Header && reader[0].Equals ("P"))
                                     {
                                         if (currentPosition == null)
                                         {
