@@ -128,6 +128,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Chart {
                 // pixel 149; the chart starts at (1,1), leaving this edge free.
                 Rectangle rec = new Rectangle(new Point(0, 0), new Size(this.Width - 1, this.Height - 1));
                 e.Graphics.DrawRectangle(p, rec);
+                p.Dispose();
             }
         }
 

@@ -146,8 +146,9 @@ namespace ELVAZO.NetworkClient.Model {
 			get {
 				if (recognitionBitmap==null&&RecognitionColor.HasValue) {
 					recognitionBitmap=new Bitmap(16, 16);
-					var grc=Graphics.FromImage(recognitionBitmap);
-					grc.Clear(RecognitionColor.Value);
+					using (var grc=Graphics.FromImage(recognitionBitmap)) {
+						grc.Clear(RecognitionColor.Value);
+					}
 				}
 				return recognitionBitmap;
 			}
@@ -158,8 +159,10 @@ namespace ELVAZO.NetworkClient.Model {
 			get {
 				if (recognitionIcon==null&&RecognitionColor.HasValue) {
 					using (var bmp=new Bitmap(16, 16)) {
-						var grc=Graphics.FromImage(bmp);
-						grc.FillRectangle(new SolidBrush(RecognitionColor.Value), new Rectangle(6, 6, 10, 10));
+						using (var grc=Graphics.FromImage(bmp))
+						using (var brush=new SolidBrush(RecognitionColor.Value)) {
+							grc.FillRectangle(brush, new Rectangle(6, 6, 10, 10));
+						}
 						recognitionIcon=Icon.FromHandle(bmp.GetHicon());
 					}
 				}

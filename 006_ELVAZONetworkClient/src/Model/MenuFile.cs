@@ -33,7 +33,7 @@ namespace ELVAZO.NetworkClient.Model
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return (Program + "\t" + ProgramMode + "\t" + Ubidx).GetHashCode();
 		}
 	}
 	#endregion
