@@ -5,8 +5,11 @@
  * CreateCaret, ShowCaret, DestroyCaret, SendMessage, SetScrollPos, GetScrollPos: the multi-line field editor
  * (ucFieldEditor, 010) shapes the caret and asks and keeps line and scroll positions of its text box; mono's
  * text box draws its own caret and scrolls by itself, so these do nothing, succeed and report line 0, position 0.
+ * DestroyIcon: an icon set (003) frees the icon handles of its entries; mono's icons hold no such handle, so
+ * there is nothing to free.
  * Built as libuser32stub.so into the output folder (user32.targets) and found by mono through dllmap lines
- * (012's App.config, 010's ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor.dll.config); not named
+ * (012's App.config, 010's ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor.dll.config, 003's
+ * ELVAZO.NetworkClient.Core.dll.config); not named
  * libuser32.so, so that the user32 imports of the other parts, which mono probes by that name, are not bound to it.
  */
 int GetGuiResources(void *process, int flags)
@@ -42,4 +45,9 @@ int SetScrollPos(void *window, int bar, int position, int redraw)
 int GetScrollPos(void *window, int bar)
 {
     return 0;
+}
+
+int DestroyIcon(void *icon)
+{
+    return 1;
 }
