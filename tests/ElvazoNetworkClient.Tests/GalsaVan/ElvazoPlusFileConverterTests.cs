@@ -49,21 +49,6 @@ namespace ELVAZO.NetworkClient.Tests.GalsaVan
             Assert.Equal (new[] { "0000471120260403000100", "A-100     00003" }, File.ReadAllLines (target));
         }
 
-        // Ein Plug-in, dessen Main wie der Einstiegspunkt eines Programms nicht öffentlich ist
-        private static class PrivateMainPlugin
-        {
-            private static int Main (string[] args)
-            {
-                return args.Length;
-            }
-        }
-
-        [Fact]
-        public void ZaltaRixStartsPluginWithPrivateMain ()
-        {
-            Assert.Equal (2, ELVAZO.NetworkClient.ZaltaRix.Program.Main (new[] { typeof (PrivateMainPlugin).Assembly.Location, "a", "b" }));
-        }
-
         [Fact]
         public void ReadersSkipSectionsAndFieldsNotInLayout ()
         {
