@@ -117,9 +117,12 @@ namespace ELVAZO.NetworkClient.Tests.Protocol
             listener.Start();
             SessionData session = NewSession(((IPEndPoint)listener.LocalEndpoint).Port);
             adapter.LoggedOn += (s, e) => { };
-            client = new Thread(() => { try { adapter.RunTerminalServerSession(session); } catch (Exception ex) { failed(ex); } });
+            Exception error = null;
+            client = new Thread(() => { try { adapter.RunTerminalServerSession(session); } catch (Exception ex) { failed(error = ex); } });
             client.Start();
-            TcpClient server = listener.AcceptTcpClient();
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(10000), "kein Verbindungsaufbau: " + error);
+            TcpClient server = accept.Result;
             listener.Stop();
             server.ReceiveTimeout = 10000;
             ReadLine(server.GetStream());
