@@ -1,5 +1,5 @@
 // Stand-in for the Microsoft chart controls (System.Windows.Forms.DataVisualization) under mono, whose own copy of that
-// assembly throws NotImplementedException from Chart.BeginInit on. Only what ChartControl (007) uses, drawn with GDI+:
+// assembly throws NotImplementedException from Chart.BeginInit on. Only what ChartControl (WindowsFormsView.Chart) uses, drawn with GDI+:
 // column series (each point a bar, the bars side by side, a zero line) or the points of the first series as a pie
 // (flat, 3D is not drawn) with their labels, a legend on the right, and HitTest for the point under the mouse.
 using System.Collections.Generic;

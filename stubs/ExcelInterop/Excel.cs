@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Office.Interop.Excel, written from its only caller (009 XlsxFile.cs):
+// Stand-in for Microsoft.Office.Interop.Excel, written from its only caller (FileMaker XlsxFile.cs):
 // just the members XlsxFile uses. Microsoft Excel is a host program and is NOT rebuilt here; these
 // interfaces only describe the COM objects of an installed Excel. The IIDs are those the Excel PIA docs
 // list; all calls go late-bound through IDispatch by member name, so the vtable layout does not matter.

@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for the ELVAZO log server that ElvazoDebug.exe (011, DebugForm.bwLogUploader_DoWork) sends faulty logs to.
+"""Stand-in for the ELVAZO log server that ElvazoDebug.exe (DebugForm.bwLogUploader_DoWork) sends faulty logs to.
 
   GET  /newsadmin/ws/is_log_uploaded/?data=LIB&user=USER&filename=NAME  -> "YES" if that log is stored, else "NO"
   POST /newsadmin/ws/log_upload/?data=LIB&user=USER   (multipart/form-data, WebClient.UploadFile) -> stores the file

@@ -3,12 +3,12 @@
  * GetGuiResources: Program.Main's error path logs the process's GDI and USER handle counts before it shows
  * its own message; Linux knows no such handles, so both counts are 0.
  * CreateCaret, ShowCaret, DestroyCaret, SendMessage, SetScrollPos, GetScrollPos: the multi-line field editor
- * (ucFieldEditor, 010) shapes the caret and asks and keeps line and scroll positions of its text box; mono's
+ * (ucFieldEditor, MultilineEditor) shapes the caret and asks and keeps line and scroll positions of its text box; mono's
  * text box draws its own caret and scrolls by itself, so these do nothing, succeed and report line 0, position 0.
- * DestroyIcon: an icon set (003) frees the icon handles of its entries; mono's icons hold no such handle, so
+ * DestroyIcon: an icon set (Core) frees the icon handles of its entries; mono's icons hold no such handle, so
  * there is nothing to free.
  * Built as libuser32stub.so into the output folder (user32.targets) and found by mono through dllmap lines
- * (012's App.config, 010's ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor.dll.config, 003's
+ * (the client's App.config, ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor.dll.config, Core's
  * ELVAZO.NetworkClient.Core.dll.config); not named
  * libuser32.so, so that the user32 imports of the other parts, which mono probes by that name, are not bound to it.
  */

@@ -180,9 +180,9 @@ namespace ELVAZO.NetworkClient.Tests.Debug
         [Fact]
         public void PerformanceOfClientLog()
         {
-            // log4net wie der Client es schreibt (012/App.config), nur in den Testordner
+            // log4net wie der Client es schreibt (ELVAZO.NetworkClient/App.config), nur in den Testordner
             var config = new XmlDocument();
-            config.Load(Path.Combine(Root(), "012_ELVAZONetworkClient", "App.config"));
+            config.Load(Path.Combine(Root(), "ELVAZO.NetworkClient", "App.config"));
             var section = (XmlElement)config.SelectSingleNode("/configuration/log4net");
             ((XmlElement)section.SelectSingleNode("appender/file")).SetAttribute("value", folder);
             var repository = LogManager.GetRepository(typeof(TelnoNoLogger).Assembly);
