@@ -874,7 +874,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             else if (screenAction is ImageHelpAction)
             {
                 ImageHelpAction action = screenAction as ImageHelpAction;
-                ScreenStructure screen = sessionData.Screens.Last() as ScreenStructure;
+                ScreenStructure screen = sessionData.Screens.Last();
 
                 // Bildgroesse ermitteln
                 string imageSizeString = "?";
@@ -920,7 +920,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             else if (screenAction is CanvasHelpAction)
             {
                 CanvasHelpAction action = screenAction as CanvasHelpAction;
-                ScreenStructure screen = sessionData.Screens.Last() as ScreenStructure;
+                ScreenStructure screen = sessionData.Screens.Last();
                 sessionData.Message = new ScreenMessage();
                 sessionData.Message.Title = "Hilfe zum Designer";
                 sessionData.Message.HeadingLine = "Anzeigebereich";
@@ -983,7 +983,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             ScreenStructure structure = sessionData.Screens.Last();
 
             sessionData.Message = new ScreenMessage();
-            sessionData.Message.Title = "Hilfe für Feld " + screenField.Name.ToString();
+            sessionData.Message.Title = "Hilfe für Feld " + screenField.Name;
             sessionData.Message.HeadingLine = screenField.Description;
             sessionData.Message.Text = message;
             sessionData.Message.Buttons = MessageButtons.OK;

@@ -564,7 +564,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     screenField = new ScreenField();
                     screenField.Name = wkarray[1].TrimEnd();
                     screenField.Length = Convert.ToDecimal(wkarray[2], NumberFormatInfo.InvariantInfo);
-                    screenField.DisplayLength = (int)Convert.ToInt16(wkarray[3], NumberFormatInfo.InvariantInfo);
+                    screenField.DisplayLength = Convert.ToInt16(wkarray[3], NumberFormatInfo.InvariantInfo);
                     switch (wkarray[4])
                     {
                         case "A":
@@ -938,7 +938,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     if (protocolParserData.CurrentScreen == null)
                         throw new RemoteProcessException("UPI Sub-Request muss TFR Request folgen");
 
-                    int upiIndex = (int)Convert.ToInt32(wkarray[1]) - 1;
+                    int upiIndex = Convert.ToInt32(wkarray[1]) - 1;
                     if (protocolParserData.CurrentScreen.FlatImageList.Count <= upiIndex)
                         throw new RemoteProcessException("UPI Sub-Request enhält ungültigen Bildindex");
 
