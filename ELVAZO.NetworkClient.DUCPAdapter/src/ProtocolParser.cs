@@ -1054,19 +1054,19 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                         switch (wkarray[5])
                         {
                             case "R":
-                                screenColumn.AlternativeColor = System.Drawing.Color.FromArgb(255, 224, 224);
+                                screenColumn.AlternativeColor = Color.FromArgb(255, 224, 224);
                                 break;
                             case "G":
-                                screenColumn.AlternativeColor = System.Drawing.Color.FromArgb(224, 255, 224);
+                                screenColumn.AlternativeColor = Color.FromArgb(224, 255, 224);
                                 break;
                             case "B":
-                                screenColumn.AlternativeColor = System.Drawing.Color.FromArgb(224, 224, 255);
+                                screenColumn.AlternativeColor = Color.FromArgb(224, 224, 255);
                                 break;
                             case "Y":
-                                screenColumn.AlternativeColor = System.Drawing.Color.FromArgb(255, 255, 208);
+                                screenColumn.AlternativeColor = Color.FromArgb(255, 255, 208);
                                 break;
                             case "A":
-                                screenColumn.AlternativeColor = System.Drawing.Color.FromArgb(240, 240, 240);
+                                screenColumn.AlternativeColor = Color.FromArgb(240, 240, 240);
                                 break;
                         }
                     }
