@@ -366,24 +366,17 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
 
                             foreach (ServerAnswer serverAnswer in serverAnswers)
                             {
-                                String logLine = ProtocolParser.ComposeAnswer(serverAnswer);
-                                networkStreamWriter.Write(logLine);
+                                networkStreamWriter.Write(ProtocolParser.ComposeAnswer(serverAnswer));
                                 networkStreamWriter.Flush();
 
                                 if (serverAnswer is BinaryServerAnswer)
                                 {
-                                    WaitCallback workItem = null;
                                     BinaryServerAnswer binaryServerAnswer = serverAnswer as BinaryServerAnswer;
                                     if (binaryServerAnswer.BinaryStream != null)
                                     {
-                                        if (workItem == null)
-                                            workItem = delegate(object x)
-                                            {
-                                                binaryServerAnswer.BinaryStream.CopyTo(networkStream);
-                                                binaryServerAnswer.BinaryStream.Close();
-                                            };
                                         // im DUCP-Thread: die folgenden Antworten kommen erst nach der Datei, ein Fehler beendet die Sitzung
-                                        workItem(null);
+                                        binaryServerAnswer.BinaryStream.CopyTo(networkStream);
+                                        binaryServerAnswer.BinaryStream.Close();
                                     }
                                 }
                             }
@@ -585,7 +578,6 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             if (serverAction is CharSetReceivedServerAction)
             {
                 CharSetReceivedServerAction serverInfo = serverAction as CharSetReceivedServerAction;
-                StringBuilder builder = new StringBuilder();
                 bool[] invalidChars = new bool[256];
 
                 // nun die nicht unterstuetzten Zeichen kennzeichnen (ein Byte je Zeichen: die ANSI-Codepage, unter Windows Encoding.Default)

@@ -24,7 +24,6 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
 
         public static void ParseLogin(SessionData sessionData, string line)
         {
-            DateTime dtDateTimeStart = DateTime.Now;
             string[] wkarray = line.Split(DUCP_DELIMITER);
             string[] logArray = (string[])wkarray.Clone();
             if (logArray.Length > 11 && !string.IsNullOrEmpty(logArray[11]))
@@ -453,11 +452,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     if (protocolParserData.CurrentCanvas == null)
                         throw new RemoteProcessException("CED Sub-Request muss CNV Request folgen");
 
-                    int index2 = Convert.ToInt32(wkarray[1]);
-
                     return new CanvasFieldRequestedAction()
                     {
-                        Index = index2 - 1,
+                        Index = Convert.ToInt32(wkarray[1]) - 1,
                     };
 
 
@@ -469,8 +466,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                         throw new RemoteProcessException("TOG Sub-Request muss DSP Request folgen");
 
                     {
-                        ScreenField sfSource = null;
-                        sfSource = protocolParserData.CurrentScreen.FlatFieldList.FirstOrDefault(x => x.Name == wkarray[1].TrimEnd());
+                        ScreenField sfSource = protocolParserData.CurrentScreen.FlatFieldList.FirstOrDefault(x => x.Name == wkarray[1].TrimEnd());
                         if (sfSource == null)
                         {
                             string logMessage = string.Format("In TOG Sub-Request enthaltenes Feld ist nicht verfügbar {0}.", wkarray[1].TrimEnd());
@@ -575,8 +571,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             break;
                         case "D":
                             screenField.DataType = DataType.Date;
-                            ScreenFunctionSearchCalendar sfsc = new ScreenFunctionSearchCalendar();
-                            screenField.Elements.Add(sfsc);
+                            screenField.Elements.Add(new ScreenFunctionSearchCalendar());
                             break;
                         case "T":
                             screenField.DataType = DataType.Time;
@@ -1707,8 +1702,6 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
 
         public static ServerAnswer ComposeCanvasFields(SessionData sessionData, int index)
         {
-            List<ServerAnswer> ret = new List<ServerAnswer>();
-
             ScreenCanvas screenCanvas = sessionData.Screens.Last().Elements.FindScreenElement(x => x is ScreenCanvas) as ScreenCanvas;
 
             if (index < 0 | index > screenCanvas.Fields.Count - 1)
