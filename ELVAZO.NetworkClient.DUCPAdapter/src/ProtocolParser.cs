@@ -673,10 +673,10 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             break;
                     }
 
-                    string value15 = wkarray[14].TrimEnd();
-                    if (!string.IsNullOrEmpty(value15))
+                    string searchType = wkarray[14].TrimEnd();
+                    if (!string.IsNullOrEmpty(searchType))
                     {
-                        switch (value15)
+                        switch (searchType)
                         {
                             case "*PCFILE":
                                 screenField.Elements.Add(new ScreenFunctionSearchFileOpen());
@@ -1638,9 +1638,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             return ComposeAnswer(new ServerAnswer(true, data.ToArray()));
         }
 
-        public static string ComposeAnswer(ServerAnswer ServerAnswer)
+        public static string ComposeAnswer(ServerAnswer serverAnswer)
         {
-            string ret = string.Join(DUCP_DELIMITER.ToString(), ServerAnswer.Data) + DUCP_DELIMITER.ToString();
+            string ret = string.Join(DUCP_DELIMITER.ToString(), serverAnswer.Data) + DUCP_DELIMITER.ToString();
 
             if (ret.StartsWith("DTA") && ret.Substring(4).StartsWith("PWD_"))
             {
@@ -1658,7 +1658,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 logger.Network(false, ret);
             }
 
-            if (!ServerAnswer.RawData)
+            if (!serverAnswer.RawData)
                 ret += '\r';
 
             return ret;
@@ -1902,8 +1902,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
         {
             if (protocolParserData.ElementStack.Peek() != screenElement)
             {
-                Stack<ScreenElement> elementParserData = BuildTreeToElement(screenElement, protocolParserData.CurrentScreen);
-                protocolParserData.ElementStack = new Stack<ScreenElement>(elementParserData);
+                Stack<ScreenElement> pathToElement = BuildTreeToElement(screenElement, protocolParserData.CurrentScreen);
+                protocolParserData.ElementStack = new Stack<ScreenElement>(pathToElement);
             }
         }
 
@@ -1918,9 +1918,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             }
             else
             {
-                foreach (ScreenElement element2 in element.Elements)
+                foreach (ScreenElement childElement in element.Elements)
                 {
-                    Stack<ScreenElement> output = BuildTreeToElement(elementToFind, element2);
+                    Stack<ScreenElement> output = BuildTreeToElement(elementToFind, childElement);
                     if (output != null)
                     {
                         output.Push(element);
