@@ -209,7 +209,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                     networkStreamWriter.Flush();
 
                     int receivedData = 0;
-                    bool lf = false;
+                    bool endOfLine = false;
                     timeSignaled = false;
                     do
                     {
@@ -221,11 +221,11 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                         }
                         if (receivedData == -1) throw new IOException("-1 wurde empfangen.");
                         if (receivedData == 13)
-                            lf = true;
+                            endOfLine = true;
                         else
                             buffer.WriteByte((byte)receivedData);
                     }
-                    while (!lf);
+                    while (!endOfLine);
                     logger.Key("TIME RECEIVED_LOGIN");
                     string loginAnswer = Encoding.Default.GetString(buffer.GetBuffer(), 0, (int)buffer.Length);
                     buffer = new MemoryStream(2048);
@@ -495,14 +495,14 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             RequestScreenEvent(this, screenRequest);
 
                             // Pruefung, ob es sich um einen Connector handelt:
-                            ScreenFunctionExternalApp connectorID = null;
+                            ScreenFunctionExternalApp connector = null;
                             // Satztaste
                             if (screenRequest.Action is RecordAction)
                             {
                                 RecordAction choice = screenRequest.Action as RecordAction;
                                 if (choice.ChosenPopup is ScreenFunctionExternalApp)
                                 {
-                                    connectorID = choice.ChosenPopup as ScreenFunctionExternalApp;
+                                    connector = choice.ChosenPopup as ScreenFunctionExternalApp;
                                 }
                             }
                             // Funktionstaste
@@ -511,15 +511,15 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                                 FunctionAction choice = screenRequest.Action as FunctionAction;
                                 if (choice.ChosenFunction is ScreenFunctionExternalApp)
                                 {
-                                    connectorID = choice.ChosenFunction as ScreenFunctionExternalApp;
+                                    connector = choice.ChosenFunction as ScreenFunctionExternalApp;
                                 }
                             }
                             // Falls ein Connector gewählt wurde...
-                            if (connectorID != null)
+                            if (connector != null)
                             {
                                 // ...die externe Anwendung starten...
                                 ReplaceVarsEventArgs replaceVarsEvent = new ReplaceVarsEventArgs(sessionData);
-                                replaceVarsEvent.SourceString = connectorID.CommandLine;
+                                replaceVarsEvent.SourceString = connector.CommandLine;
                                 replaceVarsEvent.CurrentScreen = sessionData.Screens.LastOrDefault();
                                 if (screenRequest.Action is RecordAction)
                                 {
@@ -552,10 +552,10 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             // RequestMessageboxServerAction: Eine Messagebox wird vom Benutzer angefordert, diese wird an den Server gesendet
             if (serverAction is RequestMessageboxServerAction)
             {
-                RequestScreenEventArgs choice = new RequestScreenEventArgs(sessionData);
-                choice.CanRetrieveAdditionalData = false;
-                RequestScreenEvent(this, choice);
-                result.AddRange(ComposeScreenAnswer(choice.SessionData, choice.Action));
+                RequestScreenEventArgs screenRequest = new RequestScreenEventArgs(sessionData);
+                screenRequest.CanRetrieveAdditionalData = false;
+                RequestScreenEvent(this, screenRequest);
+                result.AddRange(ComposeScreenAnswer(screenRequest.SessionData, screenRequest.Action));
             }
             // ShowStatusServerAction: Client soll den Vorgang geeignet (im Hintergrund) anzeigen
             if (serverAction is ShowStatusServerAction)
@@ -662,8 +662,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             }
             if (serverAction is CanvasFieldRequestedAction)
             {
-                CanvasFieldRequestedAction sAction = serverAction as CanvasFieldRequestedAction;
-                result.Add(ProtocolParser.ComposeCanvasFields(sessionData, sAction.Index));
+                CanvasFieldRequestedAction canvasFieldAction = serverAction as CanvasFieldRequestedAction;
+                result.Add(ProtocolParser.ComposeCanvasFields(sessionData, canvasFieldAction.Index));
             }
             if (serverAction is SaveConfigServerAction)
             {
