@@ -264,8 +264,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                                 logger.DebugFormat("Die Länge des Streams wurde ermittelt {0} Bytes.", estimatedSize);
 
                                 long totalByteCount = 0;
-                                byte[] chunckData = new byte[80 * 1024];    // 80 KB
-                                int chunckRead = 0;
+                                byte[] chunkData = new byte[80 * 1024];    // 80 KB
+                                int chunkRead = 0;
                                 int lastPercentage = 0;
                                 int currentPercentage = 0;
                                 ScreenStatus lastStatusMessage = null;
@@ -275,11 +275,11 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                                 // Den Stream einlesen
                                 while (totalByteCount < estimatedSize)
                                 {
-                                    chunckRead = networkStream.Read(chunckData, 0, (int)Math.Min(estimatedSize - totalByteCount, chunckData.Length));
-                                    if (chunckRead <= 0) throw new IOException("-1 wurde empfangen.");
+                                    chunkRead = networkStream.Read(chunkData, 0, (int)Math.Min(estimatedSize - totalByteCount, chunkData.Length));
+                                    if (chunkRead <= 0) throw new IOException("-1 wurde empfangen.");
 
-                                    byteStream.Write(chunckData, 0, chunckRead);
-                                    totalByteCount += chunckRead;
+                                    byteStream.Write(chunkData, 0, chunkRead);
+                                    totalByteCount += chunkRead;
 
                                     // Statusmeldung anzeigen
                                     currentTime = DateTime.Now;
