@@ -19,12 +19,12 @@ namespace ELVAZO.NetworkClient.Model
         {
         }
 
-        public static Resource GetResoure(string name)
+        public static Resource GetResource(string name)
         {
-            return GetResoure(name, null);
+            return GetResource(name, null);
         }
 
-        public static Resource GetResoure(string name, string tempPath)
+        public static Resource GetResource(string name, string tempPath)
         {
             Resource res = (from r in allResources where r.Name == name select r).FirstOrDefault();
             if (res == null)

@@ -35,9 +35,9 @@ namespace ELVAZO.NetworkClient.Model
         /// </summary>
         /// <param name="name">Der Name des Objekts.</param>
         /// <returns>Die Resource</returns>
-        public static ResourceIcon GetResoure(string name)
+        public static ResourceIcon GetResource(string name)
         {
-            return GetResoure(name, null);
+            return GetResource(name, null);
         }
         /// <summary>
         /// Erstellt ein neues Icon Resource Objekt in einem bestimmten Ordner.
@@ -45,7 +45,7 @@ namespace ELVAZO.NetworkClient.Model
         /// <param name="name">Der Name des Objekts.</param>
         /// <param name="tempPath">Die auszulagernden Cachedaten.</param>
         /// <returns>Die Resource</returns>
-        public static ResourceIcon GetResoure(string name, string tempPath)
+        public static ResourceIcon GetResource(string name, string tempPath)
         {
             ResourceIcon icon = allResources.FirstOrDefault(x => x.Name == name) as ResourceIcon;
             if (icon == null)

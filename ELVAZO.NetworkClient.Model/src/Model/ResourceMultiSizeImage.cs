@@ -41,11 +41,11 @@ namespace ELVAZO.NetworkClient.Model
         /// </summary>
         public static IManager Converter { get; set; }
 
-        public static ResourceMultiSizeImage GetResoure(string name)
+        public static ResourceMultiSizeImage GetResource(string name)
         {
-            return GetResoure(name, null);
+            return GetResource(name, null);
         }
-        public static ResourceMultiSizeImage GetResoure(string name, string tempPath)
+        public static ResourceMultiSizeImage GetResource(string name, string tempPath)
         {
 
             ResourceMultiSizeImage img = allResources.FirstOrDefault(x => x.Name == name) as ResourceMultiSizeImage;
@@ -175,7 +175,7 @@ namespace ELVAZO.NetworkClient.Model
         private Resource LoadImageResource(int width, int height)
         {
             string newPath = ImageFilePath(FullPath, width, height);
-            Resource cachedFile = Resource.GetResoure(Path.GetFileName(newPath), TempPath);
+            Resource cachedFile = Resource.GetResource(Path.GetFileName(newPath), TempPath);
             cachedFile.LoadInfo();
             return cachedFile;
         }

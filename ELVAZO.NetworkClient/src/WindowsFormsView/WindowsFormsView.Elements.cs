@@ -143,7 +143,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         private Control AddImage(ScreenImage screenImage, bool active)
         {
             var box = new PictureBox { SizeMode = PictureBoxSizeMode.Zoom, BorderStyle = BorderStyle.FixedSingle, Size = new Size(Math.Max(32, screenImage.Size), Math.Max(32, screenImage.Size)), Tag = screenImage };
-            var resource = ResourceMultiSizeImage.GetResoure(screenImage.Name, NetworkClientController.DownloadFolder);
+            var resource = ResourceMultiSizeImage.GetResource(screenImage.Name, NetworkClientController.DownloadFolder);
             resource.TempPath = NetworkClientController.DownloadFolder;
             resource.LoadInfo();
             if (!screenImage.IfsImage) screenImage.Image = resource;

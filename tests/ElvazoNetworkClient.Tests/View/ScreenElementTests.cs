@@ -122,7 +122,7 @@ namespace ELVAZO.NetworkClient.Tests.Views
             string name = "KLEIN" + Guid.NewGuid().ToString("N");
             Directory.CreateDirectory(NetworkClientController.DownloadFolder);
             using (var image = new Bitmap(20, 10)) image.Save(NetworkClientController.DownloadPath(name));
-            var resource = ResourceMultiSizeImage.GetResoure(name, NetworkClientController.DownloadFolder);
+            var resource = ResourceMultiSizeImage.GetResource(name, NetworkClientController.DownloadFolder);
             resource.LoadInfo();
             // kleiner als die Fläche: das Original, auch wenn es noch nicht geladen war
             Assert.Equal(20, resource.GetImage(40, 40).Width);
