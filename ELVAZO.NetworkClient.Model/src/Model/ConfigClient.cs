@@ -46,7 +46,7 @@ namespace ELVAZO.NetworkClient.Model
         /// <summary>
         /// Zeitstempel des letzten Verwendens dieser Configuration.
         /// </summary>
-        public System.DateTime? LastUsedDate { get; set; }
+        public DateTime? LastUsedDate { get; set; }
         /// <summary>
         /// Die Design Konfiguration.
         /// </summary>

@@ -199,7 +199,7 @@ namespace ELVAZO.NetworkClient.Model {
 				var raw=CurrentScreenPresentationConfiguration.Get("VisualStyle");
 				var vstyle=VisualStyle.Default;
 				if (!String.IsNullOrEmpty(raw)) {
-					if (System.Enum.TryParse(raw, out vstyle)) {
+					if (Enum.TryParse(raw, out vstyle)) {
 					} else {
 						logger.DebugFormat("Invalid format stored for {0}, using default value", "VisualStyle");
 					}

@@ -143,9 +143,9 @@ namespace ELVAZO.NetworkClient.Model
             }
 
             if (position.FieldAttachmentBehaviour == FieldAttachmentBehaviour.Normal)
-                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}{1}", x, position.Row + 1);
+                return string.Format(CultureInfo.InvariantCulture, "{0}{1}", x, position.Row + 1);
             else
-                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}{1}", x, position.ReferenzFeld);
+                return string.Format(CultureInfo.InvariantCulture, "{0}{1}", x, position.ReferenzFeld);
         }
 
         //Converted Position.Width and Positon.Height to SCREEN DESCRIPTION POSITION FORMAT "A0"
@@ -156,7 +156,7 @@ namespace ELVAZO.NetworkClient.Model
             {
                 char x = (char)(position.Column + position.Width - 1 + 65);
                 int y = position.Row + position.Height;
-                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}{1}", x, y);
+                return string.Format(CultureInfo.InvariantCulture, "{0}{1}", x, y);
             }
             else
                 return position.PositionStart;
@@ -165,7 +165,7 @@ namespace ELVAZO.NetworkClient.Model
         public override string ToString()
         {
             if (IsBiggerThanOneField())
-                return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}-{1}", PositionStart, PositionEnd);
+                return string.Format(CultureInfo.InvariantCulture, "{0}-{1}", PositionStart, PositionEnd);
             else
                 return PositionStart;
         }
@@ -230,7 +230,7 @@ namespace ELVAZO.NetworkClient.Model
                     if (result.FieldAttachmentBehaviour == FieldAttachmentBehaviour.Normal)
                     {
                         result.Column = position[0] - 65; //-> hier ist der erste buchstabe A und das entspricht 65 in der ascii code tafel
-                        result.Row = Convert.ToInt32(position.Substring(1), System.Globalization.NumberFormatInfo.InvariantInfo) - 1;
+                        result.Row = Convert.ToInt32(position.Substring(1), NumberFormatInfo.InvariantInfo) - 1;
                     }
                     else
                         result.ReferenzFeld = position.Substring(1);
