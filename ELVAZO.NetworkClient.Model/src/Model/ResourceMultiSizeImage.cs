@@ -193,8 +193,8 @@ namespace ELVAZO.NetworkClient.Model
             //Seitenverhältnis muss immer gewahrt bleiben
             //Bild darf nur verkleinert nicht vergrößert werden
             //berechne minimalen skalierungsfaktor
-            float scaleW = Math.Min((float)width / (float)originalWidth, 1);
-            float scaleH = Math.Min((float)height / (float)originalHeight, 1);
+            float scaleW = Math.Min((float)width / originalWidth, 1);
+            float scaleH = Math.Min((float)height / originalHeight, 1);
 
             float scale = Math.Min(scaleW, scaleH);
 

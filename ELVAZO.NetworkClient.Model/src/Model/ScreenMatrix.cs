@@ -57,7 +57,7 @@ namespace ELVAZO.NetworkClient.Model
                     return (int)decimal.Truncate(Length);
                 return Convert.ToInt32(Length, System.Globalization.NumberFormatInfo.InvariantInfo);
             }
-            set { Length = (decimal)value; }
+            set { Length = value; }
         }
 
         public ScreenMatrix()
