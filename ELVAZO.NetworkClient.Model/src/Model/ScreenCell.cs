@@ -43,10 +43,10 @@ namespace ELVAZO.NetworkClient.Model
         #region Methodes
         public override string ToString()
         {
-            return GetStripedContent();
+            return GetStrippedContent();
         }
 
-        private string GetStripedContent()
+        private string GetStrippedContent()
         {
             StringBuilder result = new StringBuilder();
             for (int i = 0; i < Content.Count; i++)
