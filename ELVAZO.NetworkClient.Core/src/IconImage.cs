@@ -81,13 +81,13 @@ namespace ELVAZO.NetworkClient
             if (this.Planes == 0) this.Planes = 1;
         }
 
-        private System.Drawing.Icon icon;
-        private System.IntPtr iconHandle;
+        private Icon icon;
+        private IntPtr iconHandle;
         private bool isLoaded;
         private bool isOriginal;
 
-        public System.Drawing.Icon Icon { get => icon; set => icon = value; }
-        public System.IntPtr IconHandle { get => iconHandle; set => iconHandle = value; }
+        public Icon Icon { get => icon; set => icon = value; }
+        public IntPtr IconHandle { get => iconHandle; set => iconHandle = value; }
         public bool IsLoaded { get => isLoaded; set => isLoaded = value; }
         public int Bits
         {

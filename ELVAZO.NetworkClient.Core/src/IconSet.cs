@@ -247,7 +247,7 @@ namespace ELVAZO.NetworkClient
             }
 
             // We have alpha! Get our alpha bitmap
-            Bitmap rawBitmapWithAlpha = System.Drawing.Image.FromHbitmap(info.hbmColor);
+            Bitmap rawBitmapWithAlpha = Image.FromHbitmap(info.hbmColor);
             // Image.FromHbitmap does not carry the alpha channel over. The locked raw pixels are
             // therefore wrapped again below as Format32bppArgb to get the per-pixel alpha back, and
             // copied into a bitmap of its own, because the raw bitmap is released afterwards.

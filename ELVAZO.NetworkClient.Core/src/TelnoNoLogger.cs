@@ -40,7 +40,7 @@ namespace ELVAZO.NetworkClient
         /// </summary>
         /// <param name="type">Log instance type, so the info message will contain a clean type signature</param>
         /// <returns>A TelnoNoLogger, containing methods to log information into the logger</returns>
-        public static ITelnoNoLog GetLogger(System.Type type)
+        public static ITelnoNoLog GetLogger(Type type)
         {
             // Instantiate new logger
             TelnoNoLogger newLogger = new TelnoNoLogger();
