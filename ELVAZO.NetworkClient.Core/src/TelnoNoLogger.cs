@@ -234,12 +234,6 @@ namespace ELVAZO.NetworkClient
         /// </summary>
         public void DeleteLogFiles()
         {
-            // Get list of logging appenders
-            IAppender[] appenders = this.logger.Logger.Repository.GetAppenders();
-
-            // Get list of log sources
-            ILogger[] loggers = this.logger.Logger.Repository.GetCurrentLoggers();
-
             // Get link to file appender
             TelnoNoAppender appender = this.logger.Logger.Repository.GetAppenders().FirstOrDefault(x => x.GetType() == typeof(TelnoNoAppender)) as TelnoNoAppender;
 
