@@ -326,12 +326,12 @@ namespace ELVAZO.NetworkClient
 
         private Icon BuildIcon(IconImage entry)
         {
-            Stream icon = this.icoStream;
+            Stream source = this.icoStream;
 
             // Reload icon if file is available
             if (!string.IsNullOrEmpty(this.filename))
             {
-                icon = new FileStream(this.filename, FileMode.Open, FileAccess.Read);
+                source = new FileStream(this.filename, FileMode.Open, FileAccess.Read);
             }
 
             using (MemoryStream stream = new MemoryStream())
@@ -339,12 +339,12 @@ namespace ELVAZO.NetworkClient
                 using (BinaryWriter writer = new BinaryWriter(stream))
                 {
                     // header
-                    short reserved = 1;
+                    short imageCount = 1;
 
                     // 22 = header size (6) + icon info size (16)
-                    int sizeOfImageData = 22;
+                    int imageDataOffset = 22;
                     // Writes a one-image ICO in three parts. First comes the 6-byte header with an
-                    // image count of 1, held in the local named reserved. Then comes one 16-byte
+                    // image count of 1. Then comes one 16-byte
                     // entry whose data offset is 22. Last come the entry's raw bytes, copied from
                     // ImageOffset in the source.
                     writer.Write(this.Reserved);
@@ -352,7 +352,7 @@ namespace ELVAZO.NetworkClient
                     // 2
                     writer.Write(this.Type);
 
-                    writer.Write(reserved);
+                    writer.Write(imageCount);
 
                     // icon info
                     writer.Write(entry.InternalWidth);
@@ -362,14 +362,14 @@ namespace ELVAZO.NetworkClient
                     writer.Write(entry.Planes);
                     writer.Write(entry.BitCount);
                     writer.Write(entry.BytesInRes);
-                    writer.Write(sizeOfImageData);
+                    writer.Write(imageDataOffset);
 
                     // icon content
                     byte[] icoData = new byte[entry.BytesInRes];
-                    icon.Position = entry.ImageOffset;
+                    source.Position = entry.ImageOffset;
                     // Read may return less than asked; a truncated entry fails instead of building a corrupt image
                     for (int read = 0, n; read < icoData.Length; read += n)
-                        if ((n = icon.Read(icoData, read, icoData.Length - read)) == 0) throw new EndOfStreamException();
+                        if ((n = source.Read(icoData, read, icoData.Length - read)) == 0) throw new EndOfStreamException();
                     writer.Write(icoData);
 
                     writer.Flush();
@@ -377,9 +377,9 @@ namespace ELVAZO.NetworkClient
                     stream.Position = 0;
                     // Only a stream opened here is disposed. The stream passed to the constructor
                     // stays open for later builds.
-                    if (this.icoStream != icon)
+                    if (this.icoStream != source)
                     {
-                        icon.Dispose();
+                        source.Dispose();
                     }
 
                     return new Icon(stream, entry.InternalWidth, entry.InternalHeight);
