@@ -46,7 +46,7 @@ namespace ELVAZO.NetworkClient
             if (this.BitCount == 0)
             {
                 int imageSize = 0;
-                int hdrSize = this.BytesInRes - Marshal.SizeOf(typeof(NativeMethods.BITMAPINFOHEADER));
+                int colorDataSize = this.BytesInRes - Marshal.SizeOf(typeof(NativeMethods.BITMAPINFOHEADER));
 
                 // Mask rows are padded to 32 bits. For a 32x32 entry that is 4 bytes per row, 128
                 // bytes in all. Width and Height here come from the directory bytes, because no
@@ -54,23 +54,23 @@ namespace ELVAZO.NetworkClient
                 int arrayWidth = ((this.Width + 31) & ~31) >> 3;
                 int arraySize = arrayWidth * this.Height;
 
-                hdrSize -= arraySize;
+                colorDataSize -= arraySize;
 
-                byte[] bitCountPossibilitys = { 1, 4, 8, 16, 24, 32 };
+                byte[] bitCountPossibilities = { 1, 4, 8, 16, 24, 32 };
 
                 for (int i = 0; i <= 5; i++)
                 {
-                    imageSize = (this.Width * bitCountPossibilitys[i] + 31 & ~31) >> 3;
+                    imageSize = (this.Width * bitCountPossibilities[i] + 31 & ~31) >> 3;
                     imageSize *= this.Height;
 
                     // palette always 4 byte blocks
-                    int clrTblSize = bitCountPossibilitys[i] <= 8 ? (1 << bitCountPossibilitys[i]) * 4 : 0;
+                    int clrTblSize = bitCountPossibilities[i] <= 8 ? (1 << bitCountPossibilities[i]) * 4 : 0;
                     // Example: a 32x32 entry with BytesInRes 744 leaves 744 - 40 - 128 = 576. At 4
                     // bits, rows are 16 bytes, giving 512 bytes of pixels plus a 64-byte palette,
                     // so BitCount becomes 4.
-                    if ((clrTblSize + imageSize) == hdrSize)
+                    if ((clrTblSize + imageSize) == colorDataSize)
                     {
-                        this.BitCount = bitCountPossibilitys[i];
+                        this.BitCount = bitCountPossibilities[i];
                         break;
                     }
                 }
