@@ -16,11 +16,11 @@ namespace ELVAZO.NetworkClient
 {
     public class TelnoNoAppender : FileAppender
     {
-        private bool isDebuggingEnabled, hasErrorBeenLogged;
+        private bool hasDebugBeenLogged, hasErrorBeenLogged;
 
         public TelnoNoAppender()
         {
-            this.isDebuggingEnabled = false;
+            this.hasDebugBeenLogged = false;
             this.hasErrorBeenLogged = false;
         }
 
@@ -56,7 +56,7 @@ namespace ELVAZO.NetworkClient
                 // keep the file.
                 if (loggingEvent.Level.Name == "DEBUG")
                 {
-                    this.isDebuggingEnabled = true;
+                    this.hasDebugBeenLogged = true;
                 }
 
                 if (loggingEvent.Level.Name == "ERROR")
@@ -73,7 +73,7 @@ namespace ELVAZO.NetworkClient
             base.CloseWriter();
 
             // Failures to delete are swallowed, so closing the appender never throws from here.
-            if (!this.isDebuggingEnabled && !this.hasErrorBeenLogged)
+            if (!this.hasDebugBeenLogged && !this.hasErrorBeenLogged)
             {
                 if (System.IO.File.Exists(this.File))
                 {
