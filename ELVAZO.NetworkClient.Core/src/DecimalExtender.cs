@@ -38,14 +38,14 @@ namespace ELVAZO.NetworkClient
 
             bool isnegative = value < 0;
 
-            string emptystr = new string('0', totalWidth);
+            string zeroPadding = new string('0', totalWidth);
             decimal absValue = value * (isnegative ? -1 : 1);
             // The decimal separator counts toward totalWidth: 12.5 with decimals 2 becomes
             // "12.50", which is five characters.
             string formatSpec = "0" + (decimals > 0 ? "." + new string('0', decimals) : "");
 
             string valueStr = absValue.ToString(formatSpec, CultureInfo.InvariantCulture);
-            string result = emptystr + valueStr;
+            string result = zeroPadding + valueStr;
 
             // Now we truncate the total value in front of the decimal separator, if value was too big for totalWidth
             // If the value is negative, it is still written based on the total width, but the first character is a negative sign
