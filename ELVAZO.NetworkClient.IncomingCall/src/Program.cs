@@ -13,9 +13,9 @@ namespace ELVAZO.NetworkClient.IncomingCall {
             Application.SetCompatibleTextRenderingDefault(false);
 
             string cmd = Environment.CommandLine;
-            int indexExe = cmd.IndexOf(System.AppDomain.CurrentDomain.FriendlyName);
+            int indexExe = cmd.IndexOf(AppDomain.CurrentDomain.FriendlyName);
             if (indexExe > 0){
-                cmd = cmd.Substring(indexExe + System.AppDomain.CurrentDomain.FriendlyName.Length).TrimStart('"');
+                cmd = cmd.Substring(indexExe + AppDomain.CurrentDomain.FriendlyName.Length).TrimStart('"');
             }
 
             string telephoneNumber = "";
@@ -34,7 +34,7 @@ namespace ELVAZO.NetworkClient.IncomingCall {
                 File.WriteAllText(fileName, "PGAAGCTELQ-300-" + telephoneNumber.PadRight(28, ' ') + "-");
                 Process.Start(new ProcessStartInfo(fileName));
             } else {
-                MessageBox.Show("Es wurde keine gültige Telefonnummer empfangen. Telefonnummern müssen entweder 7-stellig (ohne Vorwahl) oder 10-stellig (mit 3-stelliger Vorwahl) übergeben werden. Leerzeichen sind nicht relevant und werden ignoriert." + System.Environment.NewLine + "Die Telefonnummer lautet: " + cmd, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show("Es wurde keine gültige Telefonnummer empfangen. Telefonnummern müssen entweder 7-stellig (ohne Vorwahl) oder 10-stellig (mit 3-stelliger Vorwahl) übergeben werden. Leerzeichen sind nicht relevant und werden ignoriert." + Environment.NewLine + "Die Telefonnummer lautet: " + cmd, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
         }
     }
