@@ -40,7 +40,7 @@ namespace ELVAZO.NetworkClient
         /// </summary>
         /// <param name="type">Log instance type, so the info message will contain a clean type signature</param>
         /// <returns>A TelnoNoLogger, containing methods to log information into the logger</returns>
-        public static ITelnoNoLog GetLogger(System.Type type)
+        public static ITelnoNoLog GetLogger(Type type)
         {
             // Instantiate new logger
             TelnoNoLogger newLogger = new TelnoNoLogger();
@@ -234,12 +234,6 @@ namespace ELVAZO.NetworkClient
         /// </summary>
         public void DeleteLogFiles()
         {
-            // Get list of logging appenders
-            IAppender[] appenders = this.logger.Logger.Repository.GetAppenders();
-
-            // Get list of log sources
-            ILogger[] loggers = this.logger.Logger.Repository.GetCurrentLoggers();
-
             // Get link to file appender
             TelnoNoAppender appender = this.logger.Logger.Repository.GetAppenders().FirstOrDefault(x => x.GetType() == typeof(TelnoNoAppender)) as TelnoNoAppender;
 
