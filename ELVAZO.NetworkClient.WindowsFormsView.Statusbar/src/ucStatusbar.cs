@@ -127,7 +127,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         private ToolTip toolTip;
         private bool useMetro = false;
 
-        private System.ComponentModel.IContainer components;
+        private IContainer components;
 
         #endregion Variablen
 
@@ -139,7 +139,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         {
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
 
-            components = new System.ComponentModel.Container();
+            components = new Container();
             toolTip = new ToolTip(components);
 
             rollingTimer = new Timer(components);
@@ -1245,7 +1245,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     {
                         if (e.Y >= timerRectangle.Y && e.Y <= timerRectangle.Y + timerRectangle.Height)
                         {
-                            OnTimerClicked(new System.EventArgs());
+                            OnTimerClicked(new EventArgs());
                             return;
                         }
 
@@ -1258,7 +1258,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     {
                         if (e.Y >= programIconRectangle.Y && e.Y <= programIconRectangle.Y + programIconRectangle.Height)
                         {
-                            OnProgramIconClicked(new System.EventArgs());
+                            OnProgramIconClicked(new EventArgs());
                             return;
                         }
                     }
@@ -1284,8 +1284,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         #endregion Methoden
 
         #region Events
-        private System.EventHandler<BrowseButtonClickedEventArgs> browseButtonClicked;
-        public event System.EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked
+        private EventHandler<BrowseButtonClickedEventArgs> browseButtonClicked;
+        public event EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked
         {
             add
             {
@@ -1293,7 +1293,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 do
                 {
                     tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
@@ -1303,7 +1303,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 do
                 {
                     tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
@@ -1317,32 +1317,32 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             }
         }
 
-        private System.EventHandler<System.EventArgs> timerClicked;
-        public event System.EventHandler<System.EventArgs> TimerClicked
+        private EventHandler<EventArgs> timerClicked;
+        public event EventHandler<EventArgs> TimerClicked
         {
             add
             {
-                EventHandler<System.EventArgs> preb = this.timerClicked, tmpb;
+                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
             remove
             {
-                EventHandler<System.EventArgs> preb = this.timerClicked, tmpb;
+                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
         }
 
-        protected void OnTimerClicked(System.EventArgs e)
+        protected void OnTimerClicked(EventArgs e)
         {
             if (this.timerClicked != null)
             {
@@ -1350,32 +1350,32 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             }
         }
 
-        private System.EventHandler<System.EventArgs> programIconClicked;
-        public event System.EventHandler<System.EventArgs> ProgramIconClicked
+        private EventHandler<EventArgs> programIconClicked;
+        public event EventHandler<EventArgs> ProgramIconClicked
         {
             add
             {
-                EventHandler<System.EventArgs> preb = this.programIconClicked, tmpb;
+                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
             remove
             {
-                EventHandler<System.EventArgs> preb = this.programIconClicked, tmpb;
+                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
         }
 
-        protected void OnProgramIconClicked(System.EventArgs e)
+        protected void OnProgramIconClicked(EventArgs e)
         {
             if (this.programIconClicked != null)
             {
@@ -1514,13 +1514,13 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             penBackground1 = new Pen(SystemColors.ControlDark);
             penBackground2 = new Pen(SystemColors.Control);
 
-            fgColor = System.Drawing.SystemColors.ControlText;
-            fgColorLight = System.Drawing.SystemColors.ControlDarkDark;
-            penColor = new System.Drawing.Pen(fgColor);
-            penColorLight = new System.Drawing.Pen(fgColorLight);
+            fgColor = SystemColors.ControlText;
+            fgColorLight = SystemColors.ControlDarkDark;
+            penColor = new Pen(fgColor);
+            penColorLight = new Pen(fgColorLight);
 
-            penIdentification = new System.Drawing.Pen(IdentificationColor);
-            penIdentificationAlpha = new System.Drawing.Pen(Color.FromArgb(85, IdentificationColor));
+            penIdentification = new Pen(IdentificationColor);
+            penIdentificationAlpha = new Pen(Color.FromArgb(85, IdentificationColor));
         }
         #endregion ColorStyle
 
