@@ -47,7 +47,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         private bool showContainerBlock = false;
         private int rowCount = 0;
-        private StatusbarContainerInfoType stbCiType = StatusbarContainerInfoType.None;
+        private StatusbarContainerInfoType containerInfo = StatusbarContainerInfoType.None;
         private bool showContainerTimer = true;
         private bool containerTimerLocked = false;
         private int containerTimer = 0;
@@ -114,8 +114,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         private int buttonY;
         private int highlighted;
         private int selected;
-        private bool OnMouseUpSendClick = false;
-        private BrowseButtonType bbt = BrowseButtonType.BrowseDown;
+        private bool sendClickOnMouseUp = false;
+        private BrowseButtonType pressedButton = BrowseButtonType.BrowseDown;
 
         private Rectangle timerRectangle;
         private int timerState = 0;
@@ -362,8 +362,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         public StatusbarContainerInfoType ContainerInfo
         {
-            get { return stbCiType; }
-            set { stbCiType = value; Invalidate(); }
+            get { return containerInfo; }
+            set { containerInfo = value; Invalidate(); }
         }
 
         public bool ShowContainerTimer
@@ -950,7 +950,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 tWidth = tWidth + tWidthMin;
 
                 CB_type = "";
-                switch (stbCiType)
+                switch (containerInfo)
                 {
                     case StatusbarContainerInfoType.FirstRow:
                         CB_type = "Anfang";
@@ -1143,7 +1143,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            OnMouseUpSendClick = false;
+            sendClickOnMouseUp = false;
 
             if (e.Button == MouseButtons.Left)
             {
@@ -1151,8 +1151,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 DoHoverSelectProgramIcon(e.X, e.Y, 1);
                 if (DoHoverSelectButton(e.X, e.Y, 1))
                 {
-                    OnMouseUpSendClick = true;
-                    bbt = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
+                    sendClickOnMouseUp = true;
+                    pressedButton = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
                 }
             }
             else
@@ -1168,7 +1168,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         {
             bool invalidate = false;
             base.OnMouseDown(e);
-            OnMouseUpSendClick = false;
+            sendClickOnMouseUp = false;
             if (e.Button == MouseButtons.Left)
             {
                 DoHoverSelectTimerIcon(e.X, e.Y, 1);
@@ -1176,8 +1176,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 invalidate = DoHoverSelectButton(e.X, e.Y, 1);
                 if (invalidate == true)
                 {
-                    OnMouseUpSendClick = true;
-                    bbt = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
+                    sendClickOnMouseUp = true;
+                    pressedButton = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
                 }
             }
             else
@@ -1228,12 +1228,12 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             base.OnMouseUp(e);
             DoHoverSelectProgramIcon(e.X, e.Y, 0);
             DoHoverSelectTimerIcon(e.X, e.Y, 0);
-            if (OnMouseUpSendClick)
+            if (sendClickOnMouseUp)
             {
-                OnMouseUpSendClick = false;
+                sendClickOnMouseUp = false;
                 if ((!smallStatusbar) && (!hideContainerButtons))
                 {
-                    OnBrowseButtonClicked(new BrowseButtonClickedEventArgs(bbt));
+                    OnBrowseButtonClicked(new BrowseButtonClickedEventArgs(pressedButton));
                 }
             }
             else
