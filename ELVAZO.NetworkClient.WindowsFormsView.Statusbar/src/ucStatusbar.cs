@@ -964,8 +964,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 {
                     tWidth = size.Width;
                 }
-                Font dest = new Font(this.Font, FontStyle.Bold);
-                size = TextRenderer.MeasureText(defaultAction, dest);
+                Font boldFont = new Font(this.Font, FontStyle.Bold);
+                size = TextRenderer.MeasureText(defaultAction, boldFont);
                 if (size.Width > tWidth)
                 {
                     tWidth = size.Width;
@@ -1043,12 +1043,12 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 }
                 CBtv += tHeight2 - tHeight;
 
-                Font defaultActionFont = defaultActionIsBold ? dest : this.Font;
+                Font defaultActionFont = defaultActionIsBold ? boldFont : this.Font;
 
 
                 rect = new Rectangle(new Point(CBtStart, CBtv), new Size(tWidth, tHeight));
                 TextRenderer.DrawText(gfx, defaultAction, defaultActionFont, rect, fgColor, TextFormatFlags.NoPrefix);
-                dest.Dispose();
+                boldFont.Dispose();
 
                 if (defaultActionIcon != null)
                 {
