@@ -941,10 +941,10 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     CB_timer = string.Format("{0}s", containerTimer);
                     tWidthMin = TextRenderer.MeasureText(CB_timer, this.Font).Width;
                     tWidthMin += 2 + IconRefresh.Width + 10;
-                    int tWidtMinMax = TextRenderer.MeasureText("999s", this.Font).Width + 2 + IconRefresh.Width + 10;
-                    if (tWidthMin < tWidtMinMax)
+                    int tWidthMinMax = TextRenderer.MeasureText("999s", this.Font).Width + 2 + IconRefresh.Width + 10;
+                    if (tWidthMin < tWidthMinMax)
                     {
-                        tWidthMin = tWidtMinMax;
+                        tWidthMin = tWidthMinMax;
                     }
                 }
                 tWidth = tWidth + tWidthMin;
