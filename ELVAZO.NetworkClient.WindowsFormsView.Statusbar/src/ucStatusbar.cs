@@ -778,60 +778,60 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 if (ssl)
                 {
                     int textH = TextRenderer.MeasureText("1", this.Font).Height;
-                    int F_Height = TextRenderer.MeasureText("1" + Environment.NewLine + "2", this.Font).Height;
-                    int smallSSL_height = TextRenderer.MeasureText("1" + Environment.NewLine + "2" + Environment.NewLine + "3", this.Font).Height;
-                    int F_mediumSSL_Height = textH / 2 - IconSSL.Height / 2;
-                    int F_offsetY = Height / 2 - smallSSL_height / 2;
+                    int twoLinesHeight = TextRenderer.MeasureText("1" + Environment.NewLine + "2", this.Font).Height;
+                    int threeLinesHeight = TextRenderer.MeasureText("1" + Environment.NewLine + "2" + Environment.NewLine + "3", this.Font).Height;
+                    int iconOffsetY = textH / 2 - IconSSL.Height / 2;
+                    int lineOffsetY = Height / 2 - threeLinesHeight / 2;
                     int maxWidth = 0;
                     int iconGap = 1;
 
-                    int F_width = TextRenderer.MeasureText(txtInfo1, this.Font).Width;
-                    int F_iconOffset;
+                    int lineWidth = TextRenderer.MeasureText(txtInfo1, this.Font).Width;
+                    int iconOffsetX;
                     if (sslLine == 1)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo1, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_offsetY += F_Height - textH;
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineOffsetY += twoLinesHeight - textH;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
-                    F_width = TextRenderer.MeasureText(txtInfo2, this.Font).Width;
+                    lineWidth = TextRenderer.MeasureText(txtInfo2, this.Font).Width;
                     if (sslLine == 2)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo2, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_offsetY += F_Height - textH;
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineOffsetY += twoLinesHeight - textH;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
-                    F_width = TextRenderer.MeasureText(txtInfo3, this.Font).Width;
+                    lineWidth = TextRenderer.MeasureText(txtInfo3, this.Font).Width;
                     if (sslLine == 3)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo3, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
                     t += maxWidth + 15;
                 }
