@@ -47,7 +47,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         private bool showContainerBlock = false;
         private int rowCount = 0;
-        private StatusbarContainerInfoType stbCiType = StatusbarContainerInfoType.None;
+        private StatusbarContainerInfoType containerInfo = StatusbarContainerInfoType.None;
         private bool showContainerTimer = true;
         private bool containerTimerLocked = false;
         private int containerTimer = 0;
@@ -114,8 +114,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         private int buttonY;
         private int highlighted;
         private int selected;
-        private bool OnMouseUpSendClick = false;
-        private BrowseButtonType bbt = BrowseButtonType.BrowseDown;
+        private bool sendClickOnMouseUp = false;
+        private BrowseButtonType pressedButton = BrowseButtonType.BrowseDown;
 
         private Rectangle timerRectangle;
         private int timerState = 0;
@@ -127,7 +127,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         private ToolTip toolTip;
         private bool useMetro = false;
 
-        private System.ComponentModel.IContainer components;
+        private IContainer components;
 
         #endregion Variablen
 
@@ -139,7 +139,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         {
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
 
-            components = new System.ComponentModel.Container();
+            components = new Container();
             toolTip = new ToolTip(components);
 
             rollingTimer = new Timer(components);
@@ -362,8 +362,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
 
         public StatusbarContainerInfoType ContainerInfo
         {
-            get { return stbCiType; }
-            set { stbCiType = value; Invalidate(); }
+            get { return containerInfo; }
+            set { containerInfo = value; Invalidate(); }
         }
 
         public bool ShowContainerTimer
@@ -778,60 +778,60 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 if (ssl)
                 {
                     int textH = TextRenderer.MeasureText("1", this.Font).Height;
-                    int F_Height = TextRenderer.MeasureText("1" + Environment.NewLine + "2", this.Font).Height;
-                    int smallSSL_height = TextRenderer.MeasureText("1" + Environment.NewLine + "2" + Environment.NewLine + "3", this.Font).Height;
-                    int F_mediumSSL_Height = textH / 2 - IconSSL.Height / 2;
-                    int F_offsetY = Height / 2 - smallSSL_height / 2;
+                    int twoLinesHeight = TextRenderer.MeasureText("1" + Environment.NewLine + "2", this.Font).Height;
+                    int threeLinesHeight = TextRenderer.MeasureText("1" + Environment.NewLine + "2" + Environment.NewLine + "3", this.Font).Height;
+                    int iconOffsetY = textH / 2 - IconSSL.Height / 2;
+                    int lineOffsetY = Height / 2 - threeLinesHeight / 2;
                     int maxWidth = 0;
                     int iconGap = 1;
 
-                    int F_width = TextRenderer.MeasureText(txtInfo1, this.Font).Width;
-                    int F_iconOffset;
+                    int lineWidth = TextRenderer.MeasureText(txtInfo1, this.Font).Width;
+                    int iconOffsetX;
                     if (sslLine == 1)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo1, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_offsetY += F_Height - textH;
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineOffsetY += twoLinesHeight - textH;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
-                    F_width = TextRenderer.MeasureText(txtInfo2, this.Font).Width;
+                    lineWidth = TextRenderer.MeasureText(txtInfo2, this.Font).Width;
                     if (sslLine == 2)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo2, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_offsetY += F_Height - textH;
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineOffsetY += twoLinesHeight - textH;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
-                    F_width = TextRenderer.MeasureText(txtInfo3, this.Font).Width;
+                    lineWidth = TextRenderer.MeasureText(txtInfo3, this.Font).Width;
                     if (sslLine == 3)
                     {
-                        F_iconOffset = IconSSL.Width + iconGap;
-                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, F_offsetY + y + F_mediumSSL_Height, IconSSL.Width, IconSSL.Height));
+                        iconOffsetX = IconSSL.Width + iconGap;
+                        gfx.DrawIcon(IconSSL, new Rectangle(t + 1, lineOffsetY + y + iconOffsetY, IconSSL.Width, IconSSL.Height));
                     }
                     else
                     {
-                        F_iconOffset = 0;
+                        iconOffsetX = 0;
                     }
-                    rect = new Rectangle(new Point(t + F_iconOffset, F_offsetY + y), new Size(F_width, textH));
+                    rect = new Rectangle(new Point(t + iconOffsetX, lineOffsetY + y), new Size(lineWidth, textH));
                     TextRenderer.DrawText(gfx, txtInfo3, this.Font, rect, fgColor, TextFormatFlags.NoPrefix);
-                    F_width += F_iconOffset;
-                    if (F_width > maxWidth) maxWidth = F_width;
+                    lineWidth += iconOffsetX;
+                    if (lineWidth > maxWidth) maxWidth = lineWidth;
 
                     t += maxWidth + 15;
                 }
@@ -941,16 +941,16 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     CB_timer = string.Format("{0}s", containerTimer);
                     tWidthMin = TextRenderer.MeasureText(CB_timer, this.Font).Width;
                     tWidthMin += 2 + IconRefresh.Width + 10;
-                    int tWidtMinMax = TextRenderer.MeasureText("999s", this.Font).Width + 2 + IconRefresh.Width + 10;
-                    if (tWidthMin < tWidtMinMax)
+                    int tWidthMinMax = TextRenderer.MeasureText("999s", this.Font).Width + 2 + IconRefresh.Width + 10;
+                    if (tWidthMin < tWidthMinMax)
                     {
-                        tWidthMin = tWidtMinMax;
+                        tWidthMin = tWidthMinMax;
                     }
                 }
                 tWidth = tWidth + tWidthMin;
 
                 CB_type = "";
-                switch (stbCiType)
+                switch (containerInfo)
                 {
                     case StatusbarContainerInfoType.FirstRow:
                         CB_type = "Anfang";
@@ -964,8 +964,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 {
                     tWidth = size.Width;
                 }
-                Font dest = new Font(this.Font, FontStyle.Bold);
-                size = TextRenderer.MeasureText(defaultAction, dest);
+                Font boldFont = new Font(this.Font, FontStyle.Bold);
+                size = TextRenderer.MeasureText(defaultAction, boldFont);
                 if (size.Width > tWidth)
                 {
                     tWidth = size.Width;
@@ -1043,12 +1043,12 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 }
                 CBtv += tHeight2 - tHeight;
 
-                Font defaultActionFont = defaultActionIsBold ? dest : this.Font;
+                Font defaultActionFont = defaultActionIsBold ? boldFont : this.Font;
 
 
                 rect = new Rectangle(new Point(CBtStart, CBtv), new Size(tWidth, tHeight));
                 TextRenderer.DrawText(gfx, defaultAction, defaultActionFont, rect, fgColor, TextFormatFlags.NoPrefix);
-                dest.Dispose();
+                boldFont.Dispose();
 
                 if (defaultActionIcon != null)
                 {
@@ -1143,7 +1143,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            OnMouseUpSendClick = false;
+            sendClickOnMouseUp = false;
 
             if (e.Button == MouseButtons.Left)
             {
@@ -1151,8 +1151,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 DoHoverSelectProgramIcon(e.X, e.Y, 1);
                 if (DoHoverSelectButton(e.X, e.Y, 1))
                 {
-                    OnMouseUpSendClick = true;
-                    bbt = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
+                    sendClickOnMouseUp = true;
+                    pressedButton = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
                 }
             }
             else
@@ -1168,7 +1168,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         {
             bool invalidate = false;
             base.OnMouseDown(e);
-            OnMouseUpSendClick = false;
+            sendClickOnMouseUp = false;
             if (e.Button == MouseButtons.Left)
             {
                 DoHoverSelectTimerIcon(e.X, e.Y, 1);
@@ -1176,8 +1176,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 invalidate = DoHoverSelectButton(e.X, e.Y, 1);
                 if (invalidate == true)
                 {
-                    OnMouseUpSendClick = true;
-                    bbt = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
+                    sendClickOnMouseUp = true;
+                    pressedButton = selected == 0 ? BrowseButtonType.BrowseDown : BrowseButtonType.BrowseUp;
                 }
             }
             else
@@ -1228,12 +1228,12 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             base.OnMouseUp(e);
             DoHoverSelectProgramIcon(e.X, e.Y, 0);
             DoHoverSelectTimerIcon(e.X, e.Y, 0);
-            if (OnMouseUpSendClick)
+            if (sendClickOnMouseUp)
             {
-                OnMouseUpSendClick = false;
+                sendClickOnMouseUp = false;
                 if ((!smallStatusbar) && (!hideContainerButtons))
                 {
-                    OnBrowseButtonClicked(new BrowseButtonClickedEventArgs(bbt));
+                    OnBrowseButtonClicked(new BrowseButtonClickedEventArgs(pressedButton));
                 }
             }
             else
@@ -1245,7 +1245,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     {
                         if (e.Y >= timerRectangle.Y && e.Y <= timerRectangle.Y + timerRectangle.Height)
                         {
-                            OnTimerClicked(new System.EventArgs());
+                            OnTimerClicked(new EventArgs());
                             return;
                         }
 
@@ -1258,7 +1258,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                     {
                         if (e.Y >= programIconRectangle.Y && e.Y <= programIconRectangle.Y + programIconRectangle.Height)
                         {
-                            OnProgramIconClicked(new System.EventArgs());
+                            OnProgramIconClicked(new EventArgs());
                             return;
                         }
                     }
@@ -1284,8 +1284,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         #endregion Methoden
 
         #region Events
-        private System.EventHandler<BrowseButtonClickedEventArgs> browseButtonClicked;
-        public event System.EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked
+        private EventHandler<BrowseButtonClickedEventArgs> browseButtonClicked;
+        public event EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked
         {
             add
             {
@@ -1293,7 +1293,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 do
                 {
                     tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
@@ -1303,7 +1303,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
                 do
                 {
                     tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
@@ -1317,32 +1317,32 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             }
         }
 
-        private System.EventHandler<System.EventArgs> timerClicked;
-        public event System.EventHandler<System.EventArgs> TimerClicked
+        private EventHandler<EventArgs> timerClicked;
+        public event EventHandler<EventArgs> TimerClicked
         {
             add
             {
-                EventHandler<System.EventArgs> preb = this.timerClicked, tmpb;
+                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
             remove
             {
-                EventHandler<System.EventArgs> preb = this.timerClicked, tmpb;
+                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
         }
 
-        protected void OnTimerClicked(System.EventArgs e)
+        protected void OnTimerClicked(EventArgs e)
         {
             if (this.timerClicked != null)
             {
@@ -1350,32 +1350,32 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             }
         }
 
-        private System.EventHandler<System.EventArgs> programIconClicked;
-        public event System.EventHandler<System.EventArgs> ProgramIconClicked
+        private EventHandler<EventArgs> programIconClicked;
+        public event EventHandler<EventArgs> ProgramIconClicked
         {
             add
             {
-                EventHandler<System.EventArgs> preb = this.programIconClicked, tmpb;
+                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Combine(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
             remove
             {
-                EventHandler<System.EventArgs> preb = this.programIconClicked, tmpb;
+                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
                 do
                 {
                     tmpb = preb;
-                    EventHandler<System.EventArgs> dlgb = (EventHandler<System.EventArgs>)System.Delegate.Remove(tmpb, value);
+                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
                     preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
                 } while (preb != tmpb);
             }
         }
 
-        protected void OnProgramIconClicked(System.EventArgs e)
+        protected void OnProgramIconClicked(EventArgs e)
         {
             if (this.programIconClicked != null)
             {
@@ -1514,13 +1514,13 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
             penBackground1 = new Pen(SystemColors.ControlDark);
             penBackground2 = new Pen(SystemColors.Control);
 
-            fgColor = System.Drawing.SystemColors.ControlText;
-            fgColorLight = System.Drawing.SystemColors.ControlDarkDark;
-            penColor = new System.Drawing.Pen(fgColor);
-            penColorLight = new System.Drawing.Pen(fgColorLight);
+            fgColor = SystemColors.ControlText;
+            fgColorLight = SystemColors.ControlDarkDark;
+            penColor = new Pen(fgColor);
+            penColorLight = new Pen(fgColorLight);
 
-            penIdentification = new System.Drawing.Pen(IdentificationColor);
-            penIdentificationAlpha = new System.Drawing.Pen(Color.FromArgb(85, IdentificationColor));
+            penIdentification = new Pen(IdentificationColor);
+            penIdentificationAlpha = new Pen(Color.FromArgb(85, IdentificationColor));
         }
         #endregion ColorStyle
 
