@@ -75,8 +75,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                                                     {
                                                         if (!reader.IsDBNull (i))
                                                         {
-                                                            var columnValue = reader[i];
-                                                            currentPositionRecord.AddField (colName, columnValue.ToString ());
+                                                            currentPositionRecord.AddField (colName, reader[i].ToString ());
                                                         }
                                                     }
                                                 }
