@@ -23,7 +23,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
             ElvazoPlusLayoutSection currentPosition = null;
             string[] positionNames = null;
             SourceRecord currentHeaderRecord = null;
-            int loopCounter = 0;
+            int leadingLinesRead = 0;
             try
             {
                 string line;
@@ -68,7 +68,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                         tokens.Add (tokenBuffer.ToString ());
                         if (tokens.Count > 0)
                         {
-                            if (loopCounter == 0)
+                            if (leadingLinesRead == 0)
                             {
                                 currentHeader = configuration.LoadSection (tokens[0], ElvazoPlusLayoutRecordType.Header);
                                 if (currentHeader == null)
@@ -80,14 +80,14 @@ namespace ELVAZO.NetworkClient.GalsaVan
                                 }
                                 currentSource = new SourceContent (currentHeader.Name);
                                 sources.Add (currentHeader.Name, currentSource);
-                                loopCounter++;
+                                leadingLinesRead++;
                             }
-                            else if (loopCounter == 1)
+                            else if (leadingLinesRead == 1)
                             {
                                 headerNames = tokens.ToArray ();
-                                loopCounter++;
+                                leadingLinesRead++;
                             }
-                            else if (loopCounter == 2 && currentHeader.RecordType == ElvazoPlusLayoutRecordType.Header)
+                            else if (leadingLinesRead == 2 && currentHeader.RecordType == ElvazoPlusLayoutRecordType.Header)
                             {
                                 currentPosition = configuration.LoadSection (currentHeader.Name, ElvazoPlusLayoutRecordType.Position);
                                 if (currentPosition == null)
@@ -98,7 +98,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                                     break;
                                 }
                                 positionNames = tokens.ToArray ();
-                                loopCounter++;
+                                leadingLinesRead++;
                             }
                             else if (currentHeader.RecordType == ElvazoPlusLayoutRecordType.Header &&
                                      tokens[0] == "K")
