@@ -43,8 +43,8 @@ namespace ELVAZO.NetworkClient.GalsaVan
         /// </summary>
         public ElvazoPlusLayoutSection LoadSection (string sectionName, ElvazoPlusLayoutRecordType recordType)
         {
-            var position = recordType == ElvazoPlusLayoutRecordType.Position;
-            return Sections.Find (s => s.Name == sectionName && (s.RecordType == ElvazoPlusLayoutRecordType.Position) == position);
+            var positionWanted = recordType == ElvazoPlusLayoutRecordType.Position;
+            return Sections.Find (s => s.Name == sectionName && (s.RecordType == ElvazoPlusLayoutRecordType.Position) == positionWanted);
         }
     }
 }
