@@ -14,7 +14,7 @@ namespace ELVAZO.NetworkClient.ZaltaRix
             {
                 string basePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 string pluginpath = Path.Combine(basePath, args[0]);
-                Assembly ElvazoPlugin = System.Reflection.Assembly.LoadFile(pluginpath);
+                Assembly ElvazoPlugin = Assembly.LoadFile(pluginpath);
                 Type ElvazoPluginType = ElvazoPlugin.GetTypes().FirstOrDefault(t => t.GetMethod("Main", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static) != null);
                 MethodInfo ElvazoPluginMain = ElvazoPluginType.GetMethod("Main", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
 
