@@ -29,8 +29,8 @@ namespace ELVAZO.NetworkClient.FileMaker {
 		{
 			try
 			{
-				System.Type acType = System.Type.GetTypeFromProgID("Access.Application", true);
-				this._app = System.Activator.CreateInstance(acType, true);
+				Type acType = Type.GetTypeFromProgID("Access.Application", true);
+				this._app = Activator.CreateInstance(acType, true);
 			}
             catch(Exception) 
             {

@@ -25,7 +25,7 @@ namespace ELVAZO.NetworkClient.FileMaker.TargetFileTypes
 			}
 			catch(Exception)
             {
-                throw new System.NotSupportedException(@"Auf dieser Arbeitsstation ist Microsoft Excel nicht installiert und es kann keine Ausgabe im XLSX Format erstellt werden.");
+                throw new NotSupportedException(@"Auf dieser Arbeitsstation ist Microsoft Excel nicht installiert und es kann keine Ausgabe im XLSX Format erstellt werden.");
             }
 
 			_programmName = programmName;
