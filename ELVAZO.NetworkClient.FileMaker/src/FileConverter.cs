@@ -12,9 +12,9 @@ namespace ELVAZO.NetworkClient.FileMaker
 		{
 			char cFieldSep = Convert.ToChar("\t");
 
-			using (StreamReader swSourceFile = new StreamReader(sourceFile, Encoding.GetEncoding(1252)))
+			using (StreamReader srSourceFile = new StreamReader(sourceFile, Encoding.GetEncoding(1252)))
 			{
-				String header = swSourceFile.ReadLine();//die ersten 4 Zeichen im Kopf überspringen
+				String header = srSourceFile.ReadLine();//die ersten 4 Zeichen im Kopf überspringen
 				if (header == null)
 				{
 					throw new ArgumentException("Ungültiger Header");
@@ -25,7 +25,7 @@ namespace ELVAZO.NetworkClient.FileMaker
 
 				String sRow;
 				Int32 iRec = 0;
-				while ((sRow = swSourceFile.ReadLine()) != null)
+				while ((sRow = srSourceFile.ReadLine()) != null)
 				{
 					List<string> recordColumns = new List<string>();
 					iRec++;//Satznummer erhöhen
@@ -57,9 +57,9 @@ namespace ELVAZO.NetworkClient.FileMaker
 		{
 			char cFieldSep = Convert.ToChar("\t");
 
-			using (StreamReader swSourceFile = new StreamReader(sourceFile, Encoding.GetEncoding(1252)))
+			using (StreamReader srSourceFile = new StreamReader(sourceFile, Encoding.GetEncoding(1252)))
 			{
-				String sHeadText = swSourceFile.ReadLine();//die ersten 4 Zeichen im Kopf überspringen
+				String sHeadText = srSourceFile.ReadLine();//die ersten 4 Zeichen im Kopf überspringen
 				if (sHeadText == null)
 				{
 					throw new ArgumentException("Ungültiger Header");
@@ -70,7 +70,7 @@ namespace ELVAZO.NetworkClient.FileMaker
 
 				String sRow;
 				Int32 iRec = 0;
-				while ((sRow = swSourceFile.ReadLine()) != null)
+				while ((sRow = srSourceFile.ReadLine()) != null)
 				{
 					List<string> recordColumns = sRow.Substring(Math.Min(4, sRow.Length)).Split(cFieldSep).ToList();//die ersten 4 Zeichen im Satz entfernen und am Tab trennen
 					Int32 diff = lstHeader.Count - recordColumns.Count;
