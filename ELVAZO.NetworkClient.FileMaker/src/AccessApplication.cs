@@ -46,19 +46,19 @@ namespace ELVAZO.NetworkClient.FileMaker {
 
 		public void OpenCurrentDatabase(string filepath, AcNewDatabaseFormat FileFormat = AcNewDatabaseFormat.acNewDatabaseFormatUserDefault) 
 		{
-			object[] m_aArgs = { filepath, FileFormat, Type.Missing };
-			InvokeMember(_app, "OpenCurrentDatabase", m_aArgs);
+			object[] oArgs = { filepath, FileFormat, Type.Missing };
+			InvokeMember(_app, "OpenCurrentDatabase", oArgs);
 		}
 
         public void RunSQL(string sql) 
 		{
-			object oDb = InvokeGetProperty(_app, "DoCmd");
-			InvokeMember(oDb, "RunSQL", new object[] { sql });
+			object oDoCmd = InvokeGetProperty(_app, "DoCmd");
+			InvokeMember(oDoCmd, "RunSQL", new object[] { sql });
 		}
         public void RunTables(string sql)
         {
-            object oDb = InvokeGetProperty(_app, "DoCmd");
-            InvokeMember(oDb, "RunSQL", new object[] {sql });
+            object oDoCmd = InvokeGetProperty(_app, "DoCmd");
+            InvokeMember(oDoCmd, "RunSQL", new object[] {sql });
         }
         public void CloseCurrentDatabase()
         {
