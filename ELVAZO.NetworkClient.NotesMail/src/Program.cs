@@ -28,8 +28,8 @@ namespace ELVAZO.NetworkClient.NotesMail
             object objDummy1 = null;
             // Both arrays are filled inside the address-book loop and read again when the link is
             // built, so they hold the values from the last public address book that matched.
-            System.Array aMailServer = null;
-            System.Array aMailFile = null;
+            Array aMailServer = null;
+            Array aMailFile = null;
             string Notespfad;
             string LotusNotesUser = "";
             string NotesURL = "";
@@ -136,7 +136,7 @@ namespace ELVAZO.NetworkClient.NotesMail
 
                     #region Adressbücher
 
-                    System.Array AddressBooks = (System.Array)LotusNotesSObj.InvokeMember("AddressBooks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, NotesSession, null);
+                    Array AddressBooks = (Array)LotusNotesSObj.InvokeMember("AddressBooks", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, NotesSession, null);
 
                     // Only public address books are searched; the others are skipped without being
                     // opened.
@@ -174,10 +174,10 @@ namespace ELVAZO.NetworkClient.NotesMail
                             {
                                 objKeyArray = new object[1];
                                 objKeyArray[0] = "MailServer";
-                                aMailServer = (System.Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
+                                aMailServer = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
 
                                 objKeyArray[0] = "MailFile";                                
-                                aMailFile = (System.Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
+                                aMailFile = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
                                 objKeyArray = new object[3];
                                 // Only the first value of each item is used; an empty server name
                                 // is carried through to the local form of the link below.

@@ -15,14 +15,14 @@ namespace ELVAZO.NetworkClient.NotesMail
     {
         public static string ReadRegistry()
         {
-            Microsoft.Win32.RegistryKey oKey = null;
+            RegistryKey oKey = null;
             string Dummy = "";
 
 
             Application.DoEvents();
             try
             {
-                Microsoft.Win32.RegistryKey lm = Microsoft.Win32.Registry.LocalMachine;
+                RegistryKey lm = Registry.LocalMachine;
                 oKey = lm.OpenSubKey("SOFTWARE\\Lotus\\Notes");
                 // When the key is missing, the method returns an empty string without any message.
                 if (oKey != null)
