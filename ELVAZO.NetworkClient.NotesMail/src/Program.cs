@@ -264,7 +264,6 @@ namespace ELVAZO.NetworkClient.NotesMail
                         // The registry path is joined with no separator, so it has to end in a
                         // backslash for the executable to be found.
                         Notespfad += "notes.exe";
-                        Process oEml = new Process();
                         // The Notes link is the only argument, so the client opens the saved memo
                         // directly.
                         Process.Start(Notespfad, NotesURL);

@@ -22,8 +22,7 @@ namespace ELVAZO.NetworkClient.NotesMail
             Application.DoEvents();
             try
             {
-                RegistryKey lm = Registry.LocalMachine;
-                oKey = lm.OpenSubKey("SOFTWARE\\Lotus\\Notes");
+                oKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Lotus\\Notes");
                 // When the key is missing, the method returns an empty string without any message.
                 if (oKey != null)
                 {
