@@ -25,7 +25,7 @@ namespace ELVAZO.NetworkClient.NotesMail
             object NotesDatabaseUser = null;
             object NotesDocumentAdressbuch = null;
             object NotesDocumentNachricht = null;
-            object objDummy1 = null;
+            object objResult = null;
             // Both arrays are filled inside the address-book loop and read again when the link is
             // built, so they hold the values from the last public address book that matched.
             Array aMailServer = null;
@@ -130,7 +130,7 @@ namespace ELVAZO.NetworkClient.NotesMail
                     NotesSession = Activator.CreateInstance(LotusNotesSObj);
                     // Initialize is called with no arguments, so no password is passed;
                     // CommonUserName then serves as the lookup key in the address book.
-                    objDummy1 = LotusNotesSObj.InvokeMember("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesSession, null);
+                    objResult = LotusNotesSObj.InvokeMember("Initialize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesSession, null);
                     LotusNotesUser = (string)LotusNotesSObj.InvokeMember("CommonUserName", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, NotesSession, null);
                     #endregion
 
@@ -143,13 +143,13 @@ namespace ELVAZO.NetworkClient.NotesMail
                     foreach (object AdressBook in AddressBooks)
                     {
                         #region Benutzeradresse suchen
-                        objDummy1 = LotusNotesSObj.InvokeMember("IsPublicAddressBook", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
-                        if ((bool)objDummy1)
+                        objResult = LotusNotesSObj.InvokeMember("IsPublicAddressBook", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
+                        if ((bool)objResult)
                         {
-                            objDummy1 = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
-                            if (!(bool)objDummy1)
+                            objResult = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
+                            if (!(bool)objResult)
                             {
-                                objDummy1 = LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, null);
+                                objResult = LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, null);
                             }
                             // The view is looked up by name, and GetDocumentByKey with true asks
                             // for an exact match on CommonUserName.
@@ -158,14 +158,14 @@ namespace ELVAZO.NetworkClient.NotesMail
                             objKeyArray = new object[2];
                             objKeyArray[0] = LotusNotesUser;
                             objKeyArray[1] = true;
-                            objDummy1 = LotusNotesSObj.InvokeMember("GetDocumentByKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentAdressbuch, objKeyArray);
+                            objResult = LotusNotesSObj.InvokeMember("GetDocumentByKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentAdressbuch, objKeyArray);
 
                             #endregion
                             #region Notes Datenbank suchen
 
                             // The first public address book without the user ends the whole run,
                             // even when a later one would contain the user.
-                            if (objDummy1 == null)
+                            if (objResult == null)
                             {
                                 MessageBox.Show(null, "Der Benutzer " + LotusNotesUser + " konnte im Lotus Notes Adressbuch nicht gefunden werden", "Lotus Notes", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                                 return;
@@ -174,10 +174,10 @@ namespace ELVAZO.NetworkClient.NotesMail
                             {
                                 objKeyArray = new object[1];
                                 objKeyArray[0] = "MailServer";
-                                aMailServer = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
+                                aMailServer = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objResult, objKeyArray);
 
                                 objKeyArray[0] = "MailFile";                                
-                                aMailFile = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
+                                aMailFile = (Array)LotusNotesSObj.InvokeMember("GetItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objResult, objKeyArray);
                                 objKeyArray = new object[3];
                                 // Only the first value of each item is used; an empty server name
                                 // is carried through to the local form of the link below.
@@ -197,38 +197,38 @@ namespace ELVAZO.NetworkClient.NotesMail
 
                     // When no public address book was found, NotesDatabaseUser is still null, so
                     // this call throws and the outer catch reports the error.
-                    objDummy1 = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, NotesDatabaseUser, null);
-                    if (!(bool)objDummy1) LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDatabaseUser, null);
+                    objResult = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, NotesDatabaseUser, null);
+                    if (!(bool)objResult) LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDatabaseUser, null);
                     NotesDocumentNachricht = LotusNotesSObj.InvokeMember("CreateDocument", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDatabaseUser, null);
 
                     objKeyArray = new object[2];
                     objKeyArray[0] = "Form";
                     objKeyArray[1] = "Memo";
-                    objDummy1 = LotusNotesSObj.InvokeMember("ReplaceItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
+                    objResult = LotusNotesSObj.InvokeMember("ReplaceItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
                     objKeyArray[0] = "SendTo";
                     // The recipient is stored as a single string; an empty Empfaenger gives a memo
                     // without a recipient.
                     objKeyArray[1] = Empfaenger;
-                    objDummy1 = LotusNotesSObj.InvokeMember("ReplaceItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
+                    objResult = LotusNotesSObj.InvokeMember("ReplaceItemValue", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
                     objKeyArray = new object[1];
                     objKeyArray[0] = "Body";
-                    // The returned Body item is kept in objDummy1 so that the next call embeds the
+                    // The returned Body item is kept in objResult so that the next call embeds the
                     // file into it, not into the document itself.
-                    objDummy1 = LotusNotesSObj.InvokeMember("CreateRichTextItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
+                    objResult = LotusNotesSObj.InvokeMember("CreateRichTextItem", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
                     objKeyArray = new object[4];
                     objKeyArray[0] = 1454;
                     objKeyArray[1] = "";
                     objKeyArray[2] = TempDokumentZiel;
                     objKeyArray[3] = "Anhang";
                     // Attaches the downloaded TEMP file under the label Anhang.
-                    objDummy1 = LotusNotesSObj.InvokeMember("EmbedObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objDummy1, objKeyArray);
+                    objResult = LotusNotesSObj.InvokeMember("EmbedObject", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, objResult, objKeyArray);
                     objKeyArray = new object[3];
                     objKeyArray[0] = true;
                     objKeyArray[1] = false;
                     objKeyArray[2] = true;
                     // Saving before the link is built makes the link refer to a stored document
                     // that the client can open.
-                    objDummy1 = LotusNotesSObj.InvokeMember("Save", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
+                    objResult = LotusNotesSObj.InvokeMember("Save", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentNachricht, objKeyArray);
 
                     #endregion
 

@@ -16,7 +16,7 @@ namespace ELVAZO.NetworkClient.NotesMail
         public static string ReadRegistry()
         {
             RegistryKey oKey = null;
-            string Dummy = "";
+            string Notespfad = "";
 
 
             Application.DoEvents();
@@ -28,7 +28,7 @@ namespace ELVAZO.NetworkClient.NotesMail
                 {
                     // When the path value is missing, GetValue returns null and ToString throws,
                     // which shows the not-installed message.
-                    Dummy = oKey.GetValue("path").ToString();
+                    Notespfad = oKey.GetValue("path").ToString();
                 }
             }
             catch
@@ -41,7 +41,7 @@ namespace ELVAZO.NetworkClient.NotesMail
                 if (oKey != null) oKey.Close();
             }
 
-            return Dummy;
+            return Notespfad;
         }
     }
 }
