@@ -23,7 +23,7 @@ namespace ELVAZO.NetworkClient.NotesMail
             string TempDokumentZiel = "";
             object NotesSession = null;
             object NotesDatabaseUser = null;
-            object NotesDocumentAdressbuch = null;
+            object NotesViewAdressbuch = null;
             object NotesDocumentNachricht = null;
             object objResult = null;
             // Both arrays are filled inside the address-book loop and read again when the link is
@@ -154,11 +154,11 @@ namespace ELVAZO.NetworkClient.NotesMail
                             // The view is looked up by name, and GetDocumentByKey with true asks
                             // for an exact match on CommonUserName.
                             objKeyArray = new object[1] { "$NamesFieldLookup" };
-                            NotesDocumentAdressbuch = LotusNotesSObj.InvokeMember("GetView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, objKeyArray);
+                            NotesViewAdressbuch = LotusNotesSObj.InvokeMember("GetView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, objKeyArray);
                             objKeyArray = new object[2];
                             objKeyArray[0] = LotusNotesUser;
                             objKeyArray[1] = true;
-                            objResult = LotusNotesSObj.InvokeMember("GetDocumentByKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesDocumentAdressbuch, objKeyArray);
+                            objResult = LotusNotesSObj.InvokeMember("GetDocumentByKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, NotesViewAdressbuch, objKeyArray);
 
                             #endregion
                             #region Notes Datenbank suchen
