@@ -140,21 +140,21 @@ namespace ELVAZO.NetworkClient.NotesMail
 
                     // Only public address books are searched; the others are skipped without being
                     // opened.
-                    foreach (object AdressBook in AddressBooks)
+                    foreach (object AddressBook in AddressBooks)
                     {
                         #region Benutzeradresse suchen
-                        objResult = LotusNotesSObj.InvokeMember("IsPublicAddressBook", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
+                        objResult = LotusNotesSObj.InvokeMember("IsPublicAddressBook", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AddressBook, null);
                         if ((bool)objResult)
                         {
-                            objResult = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AdressBook, null);
+                            objResult = LotusNotesSObj.InvokeMember("IsOpen", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.GetProperty, null, AddressBook, null);
                             if (!(bool)objResult)
                             {
-                                objResult = LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, null);
+                                objResult = LotusNotesSObj.InvokeMember("Open", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AddressBook, null);
                             }
                             // The view is looked up by name, and GetDocumentByKey with true asks
                             // for an exact match on CommonUserName.
                             objKeyArray = new object[1] { "$NamesFieldLookup" };
-                            NotesViewAdressbuch = LotusNotesSObj.InvokeMember("GetView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AdressBook, objKeyArray);
+                            NotesViewAdressbuch = LotusNotesSObj.InvokeMember("GetView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.InvokeMethod, null, AddressBook, objKeyArray);
                             objKeyArray = new object[2];
                             objKeyArray[0] = LotusNotesUser;
                             objKeyArray[1] = true;
