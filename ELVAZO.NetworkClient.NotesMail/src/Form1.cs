@@ -22,7 +22,7 @@ namespace ELVAZO.NetworkClient.NotesMail
 
         private void tbPasswort_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == (char)13)
+            if (e.KeyChar == (char)Keys.Enter)
             {
                 btOK_Click(sender, e);
             }
