@@ -15,21 +15,20 @@ namespace ELVAZO.NetworkClient.NotesMail
     {
         public static string ReadRegistry()
         {
-            Microsoft.Win32.RegistryKey oKey = null;
-            string Dummy = "";
+            RegistryKey oKey = null;
+            string Notespfad = "";
 
 
             Application.DoEvents();
             try
             {
-                Microsoft.Win32.RegistryKey lm = Microsoft.Win32.Registry.LocalMachine;
-                oKey = lm.OpenSubKey("SOFTWARE\\Lotus\\Notes");
+                oKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Lotus\\Notes");
                 // When the key is missing, the method returns an empty string without any message.
                 if (oKey != null)
                 {
                     // When the path value is missing, GetValue returns null and ToString throws,
                     // which shows the not-installed message.
-                    Dummy = oKey.GetValue("path").ToString();
+                    Notespfad = oKey.GetValue("path").ToString();
                 }
             }
             catch
@@ -42,7 +41,7 @@ namespace ELVAZO.NetworkClient.NotesMail
                 if (oKey != null) oKey.Close();
             }
 
-            return Dummy;
+            return Notespfad;
         }
     }
 }
