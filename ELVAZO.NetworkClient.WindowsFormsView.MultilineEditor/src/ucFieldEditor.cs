@@ -146,8 +146,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             for (int i = 0; i < position; i++)
                 ms += ".";
 
-            int ret = TextRenderer.MeasureText(ms, this.Font).Width;
-            return ret;
+            return TextRenderer.MeasureText(ms, this.Font).Width;
         }
 
         private void SetCaret()
