@@ -20,7 +20,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void InitializeComponent()
         {
-            components = new System.ComponentModel.Container();
+            components = new Container();
             tiUpdatePosition = new System.Windows.Forms.Timer(components);
             lbHelpLine = new Label();
             tbTextbox = new TextEntry();
@@ -36,10 +36,10 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             // 
             // lbHelpLine
             // 
-            lbHelpLine.BackColor = System.Drawing.Color.Red;
-            lbHelpLine.Location = new System.Drawing.Point(374, 48);
+            lbHelpLine.BackColor = Color.Red;
+            lbHelpLine.Location = new Point(374, 48);
             lbHelpLine.Name = "lbHelpLine";
-            lbHelpLine.Size = new System.Drawing.Size(2, 50);
+            lbHelpLine.Size = new Size(2, 50);
             lbHelpLine.TabIndex = 3;
             lbHelpLine.Text = "label1";
             lbHelpLine.Visible = false;
@@ -47,13 +47,13 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             // tbTextbox
             // 
             tbTextbox.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Bottom) | AnchorStyles.Left)));
-            tbTextbox.Location = new System.Drawing.Point(0, 23);
+            tbTextbox.Location = new Point(0, 23);
             tbTextbox.Margin = new Padding(0);
             tbTextbox.MaxLength = 0;
             tbTextbox.Multiline = true;
             tbTextbox.Name = "tbTextbox";
             tbTextbox.ScrollBars = ScrollBars.Vertical;
-            tbTextbox.Size = new System.Drawing.Size(629, 253);
+            tbTextbox.Size = new Size(629, 253);
             tbTextbox.SuppressContextMenu = false;
             tbTextbox.TabIndex = 0;
             tbTextbox.TextChanged += new EventHandler(tbTextbox_TextChanged);
@@ -65,10 +65,10 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             // 
             trTopRuler.CaretPosVisible = true;
             trTopRuler.CaretX = 1;
-            trTopRuler.Location = new System.Drawing.Point(0, 4);
+            trTopRuler.Location = new Point(0, 4);
             trTopRuler.Name = "trTopRuler";
             trTopRuler.NumberOfChars = 70;
-            trTopRuler.Size = new System.Drawing.Size(629, 26);
+            trTopRuler.Size = new Size(629, 26);
             trTopRuler.TabIndex = 2;
             trTopRuler.Text = "topRuler1";
             // 
@@ -77,20 +77,20 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             sbStatus.Anchor = ((AnchorStyles)(((AnchorStyles.Bottom | AnchorStyles.Left) 
             | AnchorStyles.Right)));
             sbStatus.AutoSize = true;
-            sbStatus.BackColor = System.Drawing.SystemColors.Control;
+            sbStatus.BackColor = SystemColors.Control;
             sbStatus.CaretX = 1;
             sbStatus.CaretY = 1;
-            sbStatus.Font = new System.Drawing.Font("Courier New", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            sbStatus.Font = new Font("Courier New", 9F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
             sbStatus.HelplineShiftLeftIcon = null;
             sbStatus.HelplineShiftRightIcon = null;
             sbStatus.HelplineShowIcon = null;
             sbStatus.InsertClipboardIcon = null;
             sbStatus.InsertMode = true;
-            sbStatus.Location = new System.Drawing.Point(0, 281);
+            sbStatus.Location = new Point(0, 281);
             sbStatus.Margin = new Padding(4, 4, 4, 4);
             sbStatus.Name = "sbStatus";
             sbStatus.ShowHelpLine = false;
-            sbStatus.Size = new System.Drawing.Size(629, 25);
+            sbStatus.Size = new Size(629, 25);
             sbStatus.TabIndex = 1;
             sbStatus.TabStop = false;
             sbStatus.TemplateOpenIcon = null;
@@ -102,17 +102,17 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             // 
             // ucFieldEditor
             // 
-            AutoScaleDimensions = new System.Drawing.SizeF(8F, 16F);
+            AutoScaleDimensions = new SizeF(8F, 16F);
             AutoScaleMode = AutoScaleMode.Font;
             Controls.Add(lbHelpLine);
             Controls.Add(tbTextbox);
             Controls.Add(trTopRuler);
             Controls.Add(sbStatus);
-            Font = new System.Drawing.Font("Courier New", 9.75F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
+            Font = new Font("Courier New", 9.75F, FontStyle.Regular, GraphicsUnit.Point, ((byte)(0)));
             Margin = new Padding(0, 0, 0, 0);
-            MinimumSize = new System.Drawing.Size(20, 50);
+            MinimumSize = new Size(20, 50);
             Name = "ucFieldEditor";
-            Size = new System.Drawing.Size(629, 306);
+            Size = new Size(629, 306);
             ResumeLayout(false);
             PerformLayout();
         }
