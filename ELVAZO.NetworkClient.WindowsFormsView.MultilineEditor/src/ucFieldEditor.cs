@@ -901,20 +901,20 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void sbStatus_SaveTemplateClicked(object sender, EventArgs e)
         {
-            using (SaveFileDialog openFile = new SaveFileDialog())
+            using (SaveFileDialog saveFile = new SaveFileDialog())
             {
-                openFile.Filter = "Text Datei (*.txt)|*.txt";
-                openFile.Title = "Vorlagen speichern...";
+                saveFile.Filter = "Text Datei (*.txt)|*.txt";
+                saveFile.Title = "Vorlagen speichern...";
                 if (!String.IsNullOrEmpty(LastUsedTemplateFile))
                 {
-                    openFile.InitialDirectory = Path.GetDirectoryName(LastUsedTemplateFile);
-                    openFile.FileName = Path.GetFileName(LastUsedTemplateFile);
+                    saveFile.InitialDirectory = Path.GetDirectoryName(LastUsedTemplateFile);
+                    saveFile.FileName = Path.GetFileName(LastUsedTemplateFile);
                 }
 
-                if (openFile.ShowDialog() == DialogResult.OK)
+                if (saveFile.ShowDialog() == DialogResult.OK)
                 {
-                    File.WriteAllText(Path.Combine(openFile.FileName), tbTextbox.Text, Encoding.Default);
-                    LastUsedTemplateFile = openFile.FileName;
+                    File.WriteAllText(Path.Combine(saveFile.FileName), tbTextbox.Text, Encoding.Default);
+                    LastUsedTemplateFile = saveFile.FileName;
                 }
             }
         }
