@@ -244,43 +244,43 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
                 return;
             }
             int cr;
-            int lo = 1;
+            int lineStart = 1;
             int selectionIndex = tbTextbox.SelectionStart;
             bool exit = false;
             do
             {
-                cr = Strings.InStr(lo, tbTextbox.Text, "\r", CompareMethod.Binary);
+                cr = Strings.InStr(lineStart, tbTextbox.Text, "\r", CompareMethod.Binary);
                 if (cr == 0)
                 {
                     cr = Strings.Len(tbTextbox.Text) + 1;
-                    if (tbTextbox.Text.Length - lo + 1 <= numberOfChars)
+                    if (tbTextbox.Text.Length - lineStart + 1 <= numberOfChars)
                     {
                         exit = true;
                     }
                 }
-                if (cr - lo > numberOfChars)
+                if (cr - lineStart > numberOfChars)
                 {
-                    if (Strings.Mid(tbTextbox.Text, lo + numberOfChars + 1, 2) == "\r\n")
+                    if (Strings.Mid(tbTextbox.Text, lineStart + numberOfChars + 1, 2) == "\r\n")
                     {
                         tbTextbox.Text = Strings.Left
-                        (tbTextbox.Text, lo + numberOfChars - 1) + "\r\n" +
-                            Strings.Mid(tbTextbox.Text, lo + numberOfChars, 1) + Strings.Mid(tbTextbox.Text, cr + 2);
+                        (tbTextbox.Text, lineStart + numberOfChars - 1) + "\r\n" +
+                            Strings.Mid(tbTextbox.Text, lineStart + numberOfChars, 1) + Strings.Mid(tbTextbox.Text, cr + 2);
                     }
                     else
                     {
                         tbTextbox.Text = Strings.Left
-                        (tbTextbox.Text, lo + numberOfChars - 1) + "\r\n" + Strings.Mid(tbTextbox.Text, lo + numberOfChars);
+                        (tbTextbox.Text, lineStart + numberOfChars - 1) + "\r\n" + Strings.Mid(tbTextbox.Text, lineStart + numberOfChars);
                     }
                     if (selectionIndex + 1 >= cr)
                     {
                         selectionIndex = selectionIndex + 2;
                     }
                     tbTextbox.SelectionStart = selectionIndex;
-                    lo = lo + numberOfChars + 2;
+                    lineStart = lineStart + numberOfChars + 2;
                 }
                 else
                 {
-                    lo = cr + 2;
+                    lineStart = cr + 2;
                 }
             } while (!exit);
         }
@@ -330,11 +330,11 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private int CalculateCharsToNextTabIndex(int currentIndex)
         {
-            var tabIndex = 5;
-            var charsToAdd = tabIndex - currentIndex % tabIndex;
+            var tabWidth = 5;
+            var charsToAdd = tabWidth - currentIndex % tabWidth;
             if (0 == charsToAdd)
             {
-                charsToAdd = tabIndex;
+                charsToAdd = tabWidth;
             }
             return charsToAdd;
         }
