@@ -874,15 +874,15 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void sbStatus_HelplineCheckedChanged(object sender, EventArgs e)
         {
-            ToolStripButton sb = sender as ToolStripButton;
-            HelpLineVisible = sb.Checked;
+            ToolStripButton button = sender as ToolStripButton;
+            HelpLineVisible = button.Checked;
             SetControlPositions();
         }
 
         private void sbStatus_WordWrapCheckedChanged(object sender, EventArgs e)
         {
-            ToolStripButton sb = sender as ToolStripButton;
-            WordWrapEnabled = sb.Checked;
+            ToolStripButton button = sender as ToolStripButton;
+            WordWrapEnabled = button.Checked;
             SetControlPositions();
 
             if (!WordWrapEnabled)
