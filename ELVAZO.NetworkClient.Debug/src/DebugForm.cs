@@ -71,7 +71,7 @@ namespace ELVAZO.NetworkClient.Debug
                     {
                         FillItem(activeSessions[i], session);
 
-                        AppendLog(activeSessions[i].Tag as ElvazoSession);
+                        AppendLog(session);
 
                         if (!session.StillActive)
                         {
@@ -397,7 +397,6 @@ namespace ELVAZO.NetworkClient.Debug
         {
             if (tabControl.SelectedIndex == 0)
             {
-                long totalLength = sessionList.Sum(x => x.LastFileLength);
                 if (sessionList.Count > 1000)
                 {
                     status.Text = "Es werden nur die letzten 1000 Logeinträge angezeigt";
