@@ -410,11 +410,11 @@ namespace ELVAZO.NetworkClient.Debug
             else
             {
                 ucElvazoSession view = tabControl.SelectedTab.Tag as ucElvazoSession;
-                if (view.LogEntryCount >= 10000)
+                if (view.LogEntryCount >= ucElvazoSession.MaxEntries)
                 {
                     status.Text = "Das Log umfasst mehr als 10'000 Zeilen. Es werden nur die letzten 10'000 angezeigt.";
                 }
-                else if (view.ElvazoSession.LastFileLength > 1000000)
+                else if (view.ElvazoSession.LastFileLength > ElvazoSession.MaxRead)
                 {
                     status.Text = "Das Log ist grösser als 1 MB, es werden nur die letzen 1 MB angezeigt.";
                 }

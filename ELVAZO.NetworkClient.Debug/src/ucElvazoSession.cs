@@ -10,7 +10,7 @@ namespace ELVAZO.NetworkClient.Debug
     /// </summary>
     internal class ucElvazoSession : UserControl
     {
-        private const int MaxEntries = 10000;
+        internal const int MaxEntries = 10000;
         private readonly AntiFlickerListView listView = new AntiFlickerListView();
         private readonly List<ListViewItem> newItems = new List<ListViewItem>();
 
