@@ -363,16 +363,16 @@ namespace ELVAZO.NetworkClient.Debug
 
                             if (spl.Length > 4)
                             {
-                                ucSession.AppenLine(Convert.ToInt32(spl[0]), spl[1], spl[2], spl[3], line.Substring(pos + 3).Replace("\t", "    "));
+                                ucSession.AppendLine(Convert.ToInt32(spl[0]), spl[1], spl[2], spl[3], line.Substring(pos + 3).Replace("\t", "    "));
                             }
                             else
                             {
-                                ucSession.AppenLine(line);
+                                ucSession.AppendLine(line);
                             }
                         }
                         else
                         {
-                            ucSession.AppenLine(line);
+                            ucSession.AppendLine(line);
                         }
                     }
                     ucSession.UpdateDisplay();

@@ -34,7 +34,7 @@ namespace ELVAZO.NetworkClient.Debug
             get { return listView.Items.Count; }
         }
 
-        public void AppenLine(int time, string thread, string level, string logger, string message)
+        public void AppendLine(int time, string thread, string level, string logger, string message)
         {
             ListViewItem item = new ListViewItem(new[] { time.ToString(), thread, level, logger, message });
             if (level == "ERROR")
@@ -48,7 +48,7 @@ namespace ELVAZO.NetworkClient.Debug
         /// <summary>
         /// Eine Zeile ohne Kopf, z.B. der Stacktrace einer Exception.
         /// </summary>
-        public void AppenLine(string line)
+        public void AppendLine(string line)
         {
             newItems.Add(new ListViewItem(new[] { "", "", "", "", line.Replace("\t", "    ") }));
         }
