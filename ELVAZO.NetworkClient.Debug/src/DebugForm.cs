@@ -478,77 +478,77 @@ namespace ELVAZO.NetworkClient.Debug
 
                     if (lastKeyEntry != null)
                     {
-                        string key1 = keyEntry.Text.Substring(5);
-                        string key2 = lastKeyEntry.Text.Substring(5);
+                        string key = keyEntry.Text.Substring(5);
+                        string lastKey = lastKeyEntry.Text.Substring(5);
 
-                        switch (key1)
+                        switch (key)
                         {
                             case "USER_END":
-                                if (key2 == "USER_START")
+                                if (lastKey == "USER_START")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.UserInputTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "SEND_LOGIN":
-                                if (key2 == "CONNECTING")
+                                if (lastKey == "CONNECTING")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.Connecting, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVING_LOGIN":
-                                if (key2 == "SEND_LOGIN")
+                                if (lastKey == "SEND_LOGIN")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ServerAnswerTimeLogin, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVED_LOGIN":
-                                if (key2 == "RECEIVING_LOGIN")
+                                if (lastKey == "RECEIVING_LOGIN")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ReceivingAndCalculatingTimeLogin, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "WAIT_FOR_ANSWER":
-                                if (key2 == "SEND")
+                                if (lastKey == "SEND")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.SendingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVING":
-                                if (key2 == "WAIT_FOR_ANSWER")
+                                if (lastKey == "WAIT_FOR_ANSWER")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ServerAnswerTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVED":
-                                if (key2 == "RECEIVING")
+                                if (lastKey == "RECEIVING")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ReceivingAndCalculatingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "CTS_END":
-                                if (key2 == "CTS_START")
+                                if (lastKey == "CTS_START")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ScreenBuildingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "BUILD_SCREEN_START":
-                                if (key2 == "RECEIVED")
+                                if (lastKey == "RECEIVED")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "SEND":
-                                if (key2 == "USER_END")
+                                if (lastKey == "USER_END")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
-                                else if (key2 == "RECEIVED")
+                                else if (lastKey == "RECEIVED")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "USER_START":
-                                if (key2.StartsWith("BUILD_SCREEN_START"))
+                                if (lastKey.StartsWith("BUILD_SCREEN_START"))
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ScreenBuildingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
@@ -556,7 +556,7 @@ namespace ELVAZO.NetworkClient.Debug
                                 break;
                         }
 
-                        if (key1 == "USER_END")
+                        if (key == "USER_END")
                         {
                             screen.TimestampEnd = keyEntry.Stamp;
                             session.Screens.Add(screen);
