@@ -32,12 +32,12 @@ namespace ELVAZO.NetworkClient.Debug
                                  "Client Bildschirmaufbau:" + Environment.NewLine + Environment.NewLine +
                                  "Gesamte Antwortzeit:" + Environment.NewLine +
                                  "Benutzer Eingabezeit:" + Environment.NewLine;
-            var sum = (screen.TimestampEnd - screen.TimestampStart) - TimeSpan.FromMilliseconds(screen.Entries.Sum(x => x.Time.TotalMilliseconds));
+            var uncalculatedTime = (screen.TimestampEnd - screen.TimestampStart) - TimeSpan.FromMilliseconds(screen.Entries.Sum(x => x.Time.TotalMilliseconds));
             labelZahlen.Text = Environment.NewLine + Environment.NewLine +
                      TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.SendingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
                      TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ServerAnswerTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
                      TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ReceivingAndCalculatingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
-                     (TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.InternalCalculationTime) ? y.Time.TotalMilliseconds : 0)) + sum).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
+                     (TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.InternalCalculationTime) ? y.Time.TotalMilliseconds : 0)) + uncalculatedTime).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
                      TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.ScreenBuildingTime) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine + Environment.NewLine +
                      (screen.TimestampEnd - screen.TimestampStart - TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0))).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine +
                      TimeSpan.FromMilliseconds(screen.Entries.Sum(y => (y.EntryType == PerformanceEntryType.LocalOperation) ? y.Time.TotalMilliseconds : 0)).TotalSeconds.ToString("0.000", CultureInfo.InvariantCulture) + " Sekunden" + Environment.NewLine;
