@@ -71,7 +71,7 @@ namespace ELVAZO.NetworkClient.Debug
                     {
                         FillItem(activeSessions[i], session);
 
-                        AppendLog(activeSessions[i].Tag as ElvazoSession);
+                        AppendLog(session);
 
                         if (!session.StillActive)
                         {
@@ -363,16 +363,16 @@ namespace ELVAZO.NetworkClient.Debug
 
                             if (spl.Length > 4)
                             {
-                                ucSession.AppenLine(Convert.ToInt32(spl[0]), spl[1], spl[2], spl[3], line.Substring(pos + 3).Replace("\t", "    "));
+                                ucSession.AppendLine(Convert.ToInt32(spl[0]), spl[1], spl[2], spl[3], line.Substring(pos + 3).Replace("\t", "    "));
                             }
                             else
                             {
-                                ucSession.AppenLine(line);
+                                ucSession.AppendLine(line);
                             }
                         }
                         else
                         {
-                            ucSession.AppenLine(line);
+                            ucSession.AppendLine(line);
                         }
                     }
                     ucSession.UpdateDisplay();
@@ -397,7 +397,6 @@ namespace ELVAZO.NetworkClient.Debug
         {
             if (tabControl.SelectedIndex == 0)
             {
-                long totalLength = sessionList.Sum(x => x.LastFileLength);
                 if (sessionList.Count > 1000)
                 {
                     status.Text = "Es werden nur die letzten 1000 Logeinträge angezeigt";
@@ -411,11 +410,11 @@ namespace ELVAZO.NetworkClient.Debug
             else
             {
                 ucElvazoSession view = tabControl.SelectedTab.Tag as ucElvazoSession;
-                if (view.LogEntryCount >= 10000)
+                if (view.LogEntryCount >= ucElvazoSession.MaxEntries)
                 {
                     status.Text = "Das Log umfasst mehr als 10'000 Zeilen. Es werden nur die letzten 10'000 angezeigt.";
                 }
-                else if (view.ElvazoSession.LastFileLength > 1000000)
+                else if (view.ElvazoSession.LastFileLength > ElvazoSession.MaxRead)
                 {
                     status.Text = "Das Log ist grösser als 1 MB, es werden nur die letzen 1 MB angezeigt.";
                 }
@@ -479,77 +478,77 @@ namespace ELVAZO.NetworkClient.Debug
 
                     if (lastKeyEntry != null)
                     {
-                        string key1 = keyEntry.Text.Substring(5);
-                        string key2 = lastKeyEntry.Text.Substring(5);
+                        string key = keyEntry.Text.Substring(5);
+                        string lastKey = lastKeyEntry.Text.Substring(5);
 
-                        switch (key1)
+                        switch (key)
                         {
                             case "USER_END":
-                                if (key2 == "USER_START")
+                                if (lastKey == "USER_START")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.UserInputTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "SEND_LOGIN":
-                                if (key2 == "CONNECTING")
+                                if (lastKey == "CONNECTING")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.Connecting, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVING_LOGIN":
-                                if (key2 == "SEND_LOGIN")
+                                if (lastKey == "SEND_LOGIN")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ServerAnswerTimeLogin, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVED_LOGIN":
-                                if (key2 == "RECEIVING_LOGIN")
+                                if (lastKey == "RECEIVING_LOGIN")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ReceivingAndCalculatingTimeLogin, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "WAIT_FOR_ANSWER":
-                                if (key2 == "SEND")
+                                if (lastKey == "SEND")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.SendingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVING":
-                                if (key2 == "WAIT_FOR_ANSWER")
+                                if (lastKey == "WAIT_FOR_ANSWER")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ServerAnswerTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "RECEIVED":
-                                if (key2 == "RECEIVING")
+                                if (lastKey == "RECEIVING")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ReceivingAndCalculatingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "CTS_END":
-                                if (key2 == "CTS_START")
+                                if (lastKey == "CTS_START")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ScreenBuildingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "BUILD_SCREEN_START":
-                                if (key2 == "RECEIVED")
+                                if (lastKey == "RECEIVED")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "SEND":
-                                if (key2 == "USER_END")
+                                if (lastKey == "USER_END")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
-                                else if (key2 == "RECEIVED")
+                                else if (lastKey == "RECEIVED")
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.InternalCalculationTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
                                 break;
                             case "USER_START":
-                                if (key2.StartsWith("BUILD_SCREEN_START"))
+                                if (lastKey.StartsWith("BUILD_SCREEN_START"))
                                 {
                                     screen.Entries.Add(new PerformanceEntry(PerformanceEntryType.ScreenBuildingTime, keyEntry.Stamp - lastKeyEntry.Stamp));
                                 }
@@ -557,7 +556,7 @@ namespace ELVAZO.NetworkClient.Debug
                                 break;
                         }
 
-                        if (key1 == "USER_END")
+                        if (key == "USER_END")
                         {
                             screen.TimestampEnd = keyEntry.Stamp;
                             session.Screens.Add(screen);

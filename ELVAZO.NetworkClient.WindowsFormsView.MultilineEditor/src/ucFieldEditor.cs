@@ -146,8 +146,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
             for (int i = 0; i < position; i++)
                 ms += ".";
 
-            int ret = TextRenderer.MeasureText(ms, this.Font).Width;
-            return ret;
+            return TextRenderer.MeasureText(ms, this.Font).Width;
         }
 
         private void SetCaret()
@@ -245,43 +244,43 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
                 return;
             }
             int cr;
-            int lo = 1;
+            int lineStart = 1;
             int selectionIndex = tbTextbox.SelectionStart;
             bool exit = false;
             do
             {
-                cr = Strings.InStr(lo, tbTextbox.Text, "\r", CompareMethod.Binary);
+                cr = Strings.InStr(lineStart, tbTextbox.Text, "\r", CompareMethod.Binary);
                 if (cr == 0)
                 {
                     cr = Strings.Len(tbTextbox.Text) + 1;
-                    if (tbTextbox.Text.Length - lo + 1 <= numberOfChars)
+                    if (tbTextbox.Text.Length - lineStart + 1 <= numberOfChars)
                     {
                         exit = true;
                     }
                 }
-                if (cr - lo > numberOfChars)
+                if (cr - lineStart > numberOfChars)
                 {
-                    if (Strings.Mid(tbTextbox.Text, lo + numberOfChars + 1, 2) == "\r\n")
+                    if (Strings.Mid(tbTextbox.Text, lineStart + numberOfChars + 1, 2) == "\r\n")
                     {
                         tbTextbox.Text = Strings.Left
-                        (tbTextbox.Text, lo + numberOfChars - 1) + "\r\n" +
-                            Strings.Mid(tbTextbox.Text, lo + numberOfChars, 1) + Strings.Mid(tbTextbox.Text, cr + 2);
+                        (tbTextbox.Text, lineStart + numberOfChars - 1) + "\r\n" +
+                            Strings.Mid(tbTextbox.Text, lineStart + numberOfChars, 1) + Strings.Mid(tbTextbox.Text, cr + 2);
                     }
                     else
                     {
                         tbTextbox.Text = Strings.Left
-                        (tbTextbox.Text, lo + numberOfChars - 1) + "\r\n" + Strings.Mid(tbTextbox.Text, lo + numberOfChars);
+                        (tbTextbox.Text, lineStart + numberOfChars - 1) + "\r\n" + Strings.Mid(tbTextbox.Text, lineStart + numberOfChars);
                     }
                     if (selectionIndex + 1 >= cr)
                     {
                         selectionIndex = selectionIndex + 2;
                     }
                     tbTextbox.SelectionStart = selectionIndex;
-                    lo = lo + numberOfChars + 2;
+                    lineStart = lineStart + numberOfChars + 2;
                 }
                 else
                 {
-                    lo = cr + 2;
+                    lineStart = cr + 2;
                 }
             } while (!exit);
         }
@@ -331,11 +330,11 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private int CalculateCharsToNextTabIndex(int currentIndex)
         {
-            var tabIndex = 5;
-            var charsToAdd = tabIndex - currentIndex % tabIndex;
+            var tabWidth = 5;
+            var charsToAdd = tabWidth - currentIndex % tabWidth;
             if (0 == charsToAdd)
             {
-                charsToAdd = tabIndex;
+                charsToAdd = tabWidth;
             }
             return charsToAdd;
         }
@@ -875,15 +874,15 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void sbStatus_HelplineCheckedChanged(object sender, EventArgs e)
         {
-            ToolStripButton sb = sender as ToolStripButton;
-            HelpLineVisible = sb.Checked;
+            ToolStripButton button = sender as ToolStripButton;
+            HelpLineVisible = button.Checked;
             SetControlPositions();
         }
 
         private void sbStatus_WordWrapCheckedChanged(object sender, EventArgs e)
         {
-            ToolStripButton sb = sender as ToolStripButton;
-            WordWrapEnabled = sb.Checked;
+            ToolStripButton button = sender as ToolStripButton;
+            WordWrapEnabled = button.Checked;
             SetControlPositions();
 
             if (!WordWrapEnabled)
@@ -902,20 +901,20 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.MultilineEditor
 
         private void sbStatus_SaveTemplateClicked(object sender, EventArgs e)
         {
-            using (SaveFileDialog openFile = new SaveFileDialog())
+            using (SaveFileDialog saveFile = new SaveFileDialog())
             {
-                openFile.Filter = "Text Datei (*.txt)|*.txt";
-                openFile.Title = "Vorlagen speichern...";
+                saveFile.Filter = "Text Datei (*.txt)|*.txt";
+                saveFile.Title = "Vorlagen speichern...";
                 if (!String.IsNullOrEmpty(LastUsedTemplateFile))
                 {
-                    openFile.InitialDirectory = Path.GetDirectoryName(LastUsedTemplateFile);
-                    openFile.FileName = Path.GetFileName(LastUsedTemplateFile);
+                    saveFile.InitialDirectory = Path.GetDirectoryName(LastUsedTemplateFile);
+                    saveFile.FileName = Path.GetFileName(LastUsedTemplateFile);
                 }
 
-                if (openFile.ShowDialog() == DialogResult.OK)
+                if (saveFile.ShowDialog() == DialogResult.OK)
                 {
-                    File.WriteAllText(Path.Combine(openFile.FileName), tbTextbox.Text, Encoding.Default);
-                    LastUsedTemplateFile = openFile.FileName;
+                    File.WriteAllText(Path.Combine(saveFile.FileName), tbTextbox.Text, Encoding.Default);
+                    LastUsedTemplateFile = saveFile.FileName;
                 }
             }
         }
