@@ -64,7 +64,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         private Control AddChart(ScreenChart screenChart, bool active)
         {
             var chart = new ChartControl { Size = new Size(500, 300), Type = screenChart.ChartType == Model.Enums.ChartType.VerticalBarchart ? Chart.ChartType.Bar : Chart.ChartType.Pie };
-            chart.Items.AddRange(screenChart.Elements.OfType<ScreenChartElement>().Select(x => (IChartItem)new ChartItem(x)));
+            chart.Items.AddRange(screenChart.Elements.OfType<ScreenChartElement>().Select(x => new ChartItem(x)));
             chart.Reload();
             if (active)
             {

@@ -458,14 +458,12 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
                 if (firstInput == null) firstInput = input;
             }
 
-            var right = input.Right;
             if (field.IsError)
             {
                 // Fehlermarkierung des Servers (ERR)
                 input.BackColor = Color.MistyRose;
                 var error = new Label { Text = field.ErrorText, ForeColor = Color.Red, AutoSize = true, Location = new Point(input.Right + 6, at.Y + 4) };
                 parent.Controls.Add(error);
-                right = error.Right;
                 if (writeable && !(firstInput?.Tag is ScreenField && ((ScreenField)firstInput.Tag).IsError)) firstInput = input;
             }
 
