@@ -292,7 +292,7 @@ namespace ELVAZO.NetworkClient.WindowsFormsView
         }
 
         /// <summary>
-        /// Mehrzeiliges Feld im Editor (010), ungültige Zeichen nach dem Zeichensatz des Servers
+        /// Mehrzeiliges Feld im Editor (MultilineEditor), ungültige Zeichen nach dem Zeichensatz des Servers
         /// </summary>
         private Control FieldEditor(ScreenField field, string data, bool writeable)
         {
