@@ -196,7 +196,8 @@ namespace ELVAZO.NetworkClient
                 Directory.CreateDirectory(Path.GetDirectoryName(filename));
                 if (File.Exists(filename))
                 {
-                    File.Delete(filename); }
+                    File.Delete(filename);
+                }
 
                 using (var webClient = new WebClient())
                 {
