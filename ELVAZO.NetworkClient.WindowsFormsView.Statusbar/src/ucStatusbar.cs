@@ -1284,102 +1284,33 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Statusbar
         #endregion Methoden
 
         #region Events
-        private EventHandler<BrowseButtonClickedEventArgs> browseButtonClicked;
-        public event EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked
-        {
-            add
-            {
-                EventHandler<BrowseButtonClickedEventArgs> preb = this.browseButtonClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Combine(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-            remove
-            {
-                EventHandler<BrowseButtonClickedEventArgs> preb = this.browseButtonClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<BrowseButtonClickedEventArgs> dlgb = (EventHandler<BrowseButtonClickedEventArgs>)Delegate.Remove(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.browseButtonClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-        }
+        public event EventHandler<BrowseButtonClickedEventArgs> BrowseButtonClicked;
 
         protected void OnBrowseButtonClicked(BrowseButtonClickedEventArgs e)
         {
-            if (this.browseButtonClicked != null)
+            if (this.BrowseButtonClicked != null)
             {
-                this.browseButtonClicked(this, e);
+                this.BrowseButtonClicked(this, e);
             }
         }
 
-        private EventHandler<EventArgs> timerClicked;
-        public event EventHandler<EventArgs> TimerClicked
-        {
-            add
-            {
-                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-            remove
-            {
-                EventHandler<EventArgs> preb = this.timerClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.timerClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-        }
+        public event EventHandler<EventArgs> TimerClicked;
 
         protected void OnTimerClicked(EventArgs e)
         {
-            if (this.timerClicked != null)
+            if (this.TimerClicked != null)
             {
-                this.timerClicked(this, e);
+                this.TimerClicked(this, e);
             }
         }
 
-        private EventHandler<EventArgs> programIconClicked;
-        public event EventHandler<EventArgs> ProgramIconClicked
-        {
-            add
-            {
-                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Combine(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-            remove
-            {
-                EventHandler<EventArgs> preb = this.programIconClicked, tmpb;
-                do
-                {
-                    tmpb = preb;
-                    EventHandler<EventArgs> dlgb = (EventHandler<EventArgs>)Delegate.Remove(tmpb, value);
-                    preb = System.Threading.Interlocked.CompareExchange(ref this.programIconClicked, dlgb, tmpb);
-                } while (preb != tmpb);
-            }
-        }
+        public event EventHandler<EventArgs> ProgramIconClicked;
 
         protected void OnProgramIconClicked(EventArgs e)
         {
-            if (this.programIconClicked != null)
+            if (this.ProgramIconClicked != null)
             {
-                this.programIconClicked(this, e);
+                this.ProgramIconClicked(this, e);
             }
         }
 
